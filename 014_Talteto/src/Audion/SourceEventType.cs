@@ -1,0 +1,7 @@
+namespace Audion
+{
+    /// <summary>
+    /// Specifies the different types of source events.
+    /// </summary>
+    public enum SourceEventType { Loaded, WaveformDataCompleted }
+}

@@ -1,0 +1,7 @@
+namespace Talteto.Commands
+{
+    public class ShowApplicationCommand
+    {
+        
+    }
+}

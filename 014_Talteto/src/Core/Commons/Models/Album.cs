@@ -1,0 +1,10 @@
+namespace Talteto.Core.Commons.Models
+{
+    public class Album
+    {
+        public Album()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using AbLog.Commons.Interfaces;
+using CSCore.CoreAudioAPI;
+using System;
+using System.Linq;
+
+namespace Talteto.Core.Devices.Factories
+{
+    public class TaltetoDeviceFactory
+    {
+        /// <summary>
+        /// True if the friendly name of any active playback endpoint contains the device name. The
+        /// match is case-sensitive.
+        /// </summary>
+        public static bool IsDriverAvailable(IAbLog log = null)
+        {
+            var deviceEnumerator = new MMDeviceEnumerator();
+            var devices = deviceEnumerator.EnumAudioEndpoints(DataFlow.Render, DeviceState.Active);
+            return devices.Where(p => p.FriendlyName.Contains("Obrotia Talteto Audio Device")).AsEnumerable().Any();
+        }
+
+        public static MMDevice GetTaltetoDevice(IAbLog log = null)
+        {
+            var deviceEnumerator = new MMDeviceEnumerator();
+            var devices = deviceEnumerator.EnumAudioEndpoints(DataFlow.Render, DeviceState.Active);
+
+
+            return deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+        }
+    }
+}

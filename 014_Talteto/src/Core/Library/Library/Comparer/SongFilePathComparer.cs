@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Talteto.Core.Library.Library.Comparer
+{
+    public class SongFilePathComparer
+    {
+    }
+}

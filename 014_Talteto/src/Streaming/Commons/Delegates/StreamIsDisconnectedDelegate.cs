@@ -1,0 +1,7 @@
+namespace Talteto.Streaming.Commons.Delegates
+{
+    /// <summary>
+    /// Type of OnAudioStreamSourceDisconnected and IRecorder.OnStreamIsDisconnected.
+    /// </summary>
+    public delegate void StreamIsDisconnectedDelegate(StreamIsDisconnectedEventArgs e);
+}

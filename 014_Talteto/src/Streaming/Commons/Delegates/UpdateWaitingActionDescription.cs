@@ -1,0 +1,7 @@
+namespace Talteto.Streaming.Commons.Delegates
+{
+    /// <summary>
+    /// Type of IAudioStreamingSource.OnWaitingActionDescriptionUpdated.
+    /// </summary>
+    public delegate void UpdateWaitingActionDescription(UpdateWaitingActionDescriptionEventArgs args);
+}
