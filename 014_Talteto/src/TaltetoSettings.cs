@@ -46,7 +46,16 @@ namespace Talteto
 
         public int SelectedNamingSchemeId { get; set; }
 
-        public bool IsAutomaticallyFindUpdates { get; set; }
+        /// <summary>
+        /// The settings screen reads and writes IsAutomaticUpdateEnabled; both names are one value,
+        /// stored once under that name.
+        /// </summary>
+        [XmlIgnore]
+        public bool IsAutomaticallyFindUpdates
+        {
+            get => IsAutomaticUpdateEnabled;
+            set => IsAutomaticUpdateEnabled = value;
+        }
 
         public bool DeactivateWindowsSounds { get; set; }
 

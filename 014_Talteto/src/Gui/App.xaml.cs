@@ -15,11 +15,13 @@ using AbRegistration.Model.Api;
 using AbRegistration.ViewModel;
 using AbLog.Enumerations;
 using Newtonsoft.Json;
-using Talteto.Gui.Settings;
-using Talteto.Gui.Settings.File;
+using Talteto.Gui;
+using Talteto.Patterns;
+using Talteto.Services.Interfaces;
+using Talteto.Settings;
 using Application = System.Windows.Application;
 
-namespace Talteto.Gui
+namespace Talteto
 {
   /// <summary>
   /// Interaction logic for App.xaml.
@@ -29,9 +31,31 @@ namespace Talteto.Gui
     private static AppInformation _appInformation;
 
     private ISettingsPersister _settingsPersister;
-    private ISettings _settings;
+    private ITaltetoSettings _settings;
 
     private Shell _shell;
+
+    public static ITaltetoSettings TaltetoSettings { get; private set; }
+
+    public static ISettingsPersister TaltetoSettingsPersister { get; private set; }
+
+    public static IWaveformService WaveformService { get; private set; }
+
+    public static IAudioCuttingService AudioCuttingService { get; private set; }
+
+    /// <summary>
+    /// The website version limits the pro features. It follows the TipScreen feature flag that
+    /// EvaluateCompilerFeatureFlags sets.
+    /// </summary>
+    public static bool IsWebsiteVersion => GetAppInformation().Features.TipScreen;
+
+    /// <summary>
+    /// Shows the tip (donation) screen of the Shell.
+    /// </summary>
+    public void ShowTipFeatureLimitationScreen()
+    {
+      Mediator.Instance.NotifyColleagues(MediatorToken.ShowTipScreen);
+    }
 
     protected override void OnLoadCompleted(NavigationEventArgs e)
     {
@@ -84,6 +108,10 @@ namespace Talteto.Gui
         // writes to Log.Instance.
         Log.Instance.Startup(_appInformation, AbLogLevel.Debug, null, 50);
         Log.Instance.Info("Build Date: "+ Build.Timestamp);
+        AbstractApplication.Log = Log.Instance;
+        AbstractApplication.AppInformation = _appInformation;
+        AbstractApplication.Language = LanguageHelper.Instance;
+        Mediator.Instance.InitLog(Log.Instance);
       }
       catch (Exception exc)
       {
@@ -107,8 +135,13 @@ namespace Talteto.Gui
 
       try
       {
-        _settingsPersister = new TaltetoSettingsPersister(Log.Instance);
+        _settingsPersister = new Settings.File.TaltetoSettingsPersister(Log.Instance);
         _settings = _settingsPersister.Init();
+        TaltetoSettings = _settings;
+        TaltetoSettingsPersister = _settingsPersister;
+        AbstractApplication.Settings = _settings;
+        WaveformService = new Services.WaveformService(Log.Instance);
+        AudioCuttingService = new Services.AudioCuttingService(Log.Instance);
       }
       catch (Exception exc)
       {
@@ -270,9 +303,11 @@ namespace Talteto.Gui
     public static AppInformation GetAppInformation()
     {
       // Each call reads the settings again and applies the flags below again.
-      var settings = Talteto.Gui.Properties.Settings.Default.Properties;     
+      var settings = Talteto.Properties.Settings.Default.Properties;     
 
       var appInformation = ApplicationHelper.CreateAppInformation(settings);
+      // The promotion tag is the affiliate the build was made for, e.g. "REC-W-PORTAL".
+      appInformation.PromoTag = appInformation.Affiliate;
 
       return EvaluateCompilerFeatureFlags(appInformation);
     }

@@ -5,10 +5,10 @@ using AbCommons.Helper;
 using AbDefault;
 using AbLanguage.Model;
 using AbRegistration.Model.Api;
-using Talteto.Gui.Patterns;
-using Talteto.Gui.Settings;
-using Talteto.Gui.Settings.File;
-using Talteto.Gui.ViewModels;
+using Talteto.Patterns;
+using Talteto.Settings;
+using Talteto.Settings.File;
+using Talteto.ViewModels;
 
 namespace Talteto.Gui
 {
@@ -32,27 +32,10 @@ namespace Talteto.Gui
       _settings = new TaltetoSettings();
       _settingsPersister = new TaltetoSettingsPersister(AbLog.Log.Instance);
       _settings = _settingsPersister.Init();
-      shellViewModel = new ShellViewModel(_settings, _settingsPersister, AbLog.Log.Instance, NotificationStack);
+      shellViewModel = new ShellViewModel(_settings, _settingsPersister, AbLog.Log.Instance, Mediator.Instance, NotificationStack);
       DataContext = shellViewModel;
 
-      Mediator.Register(MediatorToken.RequestApplicationShutdown, RequestApplicationShutdown);
-      AbLanguage.LanguageHelper.Instance.LanguageChanged += LanguageChanged;
-      try
-      {
-        // Applies the current language at once; a failure here, for example when none is selected
-        // yet, is ignored.
-        LanguageChanged(AbLanguage.LanguageHelper.Instance.SelectedLanguage);
-      }
-      catch {}
-    }
-
-    /// <summary>
-    ///   Behavior to do if language changed.
-    /// </summary>
-    /// <param name="newLanguage"></param>
-    private void LanguageChanged(LanguageMeta newLanguage)
-    {
-      shellViewModel.LanguageChanged(newLanguage);
+      Mediator.Instance.Register(MediatorToken.RequestApplicationShutdown, RequestApplicationShutdown);
     }
 
     private void RequestApplicationShutdown(object obj)
@@ -87,7 +70,7 @@ namespace Talteto.Gui
       else
       {
         // Other parts are told about the shutdown before the view model shuts down.
-        Mediator.NotifyColleagues(MediatorToken.ApplicationShutdown);
+        Mediator.Instance.NotifyColleagues(MediatorToken.ApplicationShutdown);
         shellViewModel.ShutDown();
       }
     }
@@ -97,7 +80,7 @@ namespace Talteto.Gui
     #region Fields
 
     private readonly ShellViewModel shellViewModel;
-    private ISettings _settings;
+    private ITaltetoSettings _settings;
     private ISettingsPersister _settingsPersister;
     #endregion
   }

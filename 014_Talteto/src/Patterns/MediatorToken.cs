@@ -24,6 +24,7 @@ namespace Talteto.Patterns
         SwitchRecordingState,
         RecordingStateChanged,
         UpdateAvailable,
+        ManualUpdateAvailable,
         ShowTipScreen,
         RequestApplicationShutdown,
         Disconnected,

@@ -1,8 +1,16 @@
+using AbApi.Models;
+using AbApi.Models.DataTransferObjects;
 using AbDefault;
+using AbLanguage;
+using Newtonsoft.Json.Linq;
+using Talteto.Gui;
 using Talteto.Patterns;
 using Talteto.Patterns.Interfaces;
 using Talteto.Settings;
 using System;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
@@ -22,6 +30,7 @@ using Talteto.Services;
 using Talteto.ViewModels.Base;
 using Color = System.Windows.Media.Color;
 using Action = System.Action;
+using Timer = System.Timers.Timer;
 
 namespace Talteto.ViewModels
 {
@@ -303,6 +312,58 @@ namespace Talteto.ViewModels
             }));
         }
 
+        private void ShowManualUpdateAvailable(object obj)
+        {
+            // This expects AbApiEventData whose JSON holds a "url" string. A missing payload or a
+            // malformed URL is logged, and no notification is shown.
+            try
+            {
+                AbApiEventData eventData = obj as AbApiEventData;
+
+                JObject jsonData = eventData.Data;
+
+                string url = (string)jsonData["url"];
+
+                Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                {
+                    // Guid.Empty is used because this notification is never looked up again.
+                    _notificationStack?.AddNotification(new Notification(Guid.Empty)
+                    {
+                        Content = new ManualUpdateNotification(new Uri(url)),
+                        Title = "Update"
+                    });
+                }));
+            }
+            catch (Exception e)
+            {
+                Log?.Error("Couldn't display the update notification.", e);
+            }
+        }
+
+        private void CheckForUpdate(object obj)
+        {
+            SearchForUpdateAsync();
+        }
+
+        public void SearchForUpdateAsync()
+        {
+            // This returns immediately. Results are not returned here but handled by the default
+            // API event handlers.
+            Task.Factory.StartNew(() =>
+            {
+                AbApiCall call = new AbApiCall(Log, false);
+
+                NameValueCollection defaultRequestSettings = AbApiDefault.DefaultRequestSettings(App.GetAppInformation(),
+                                        LanguageHelper.Instance.SelectedLanguage.LanguageName,
+                                        LanguageHelper.Instance.Languages.ToDictionary(languageMeta => languageMeta.LanguageName, languageMeta => languageMeta.Version),
+                                        AbApiDefault.RetrieveUpdateInstallDate());
+
+                call.Settings = new TaltetoRequestSettings(defaultRequestSettings, AbRegistration.Model.Api.RegistrationApi.GetUser());
+                call.ResponseExecution = new TaltetoResponseExecution(AbApiDefault.GetDefaultAbApiEventHandlers());
+                call.Call();
+            });
+        }
+
         private void ShellViewModelSettingsChanged(object obj)
         {
             // The as-cast yields null for any object that is not a TaltetoSettings.
@@ -390,11 +451,28 @@ namespace Talteto.ViewModels
             if (_settings == null)
             {
                 Log?.Error("Settings was null, Updates not checked");
+                return;
+            }
+
+            if (_settings.IsAutomaticallyFindUpdates)
+            {
+                // The check is delayed 4 seconds on a pool thread so it does not slow down
+                // startup.
+                ThreadPool.QueueUserWorkItem(delegate
+                {
+                    Thread.Sleep(4000);
+                    SearchForUpdateAsync();
+                });
             }
         }
 
         internal void ShutDown()
         {
+        }
+
+        private void ShowTipScreen(object obj)
+        {
+            Application.Current.Dispatcher.BeginInvoke((Action)ShowDonationPage);
         }
 
         internal void ShowDonationPage()
@@ -417,6 +495,9 @@ namespace Talteto.ViewModels
             Register(MediatorToken.ShowPersistentInformationNotification, ShowPersistentInformationNotification);
             Register(MediatorToken.ShowPersistentErrorNotification, ShowPersistentErrorNotification);
             Register(MediatorToken.UpdateAvailable, ShowUpdateAvailable);
+            Register(MediatorToken.ManualUpdateAvailable, ShowManualUpdateAvailable);
+            Register(MediatorToken.CheckForUpdate, CheckForUpdate);
+            Register(MediatorToken.ShowTipScreen, ShowTipScreen);
             Register(MediatorToken.ShowConversionNotification, ShowConversionNotification);
             Register(MediatorToken.ProgressConversionNotification, ProgressConversionNotification);
             Register(MediatorToken.HideConversionNotification, HideConversionNotification);

@@ -1,4 +1,4 @@
-namespace Talteto.Gui.Properties {
+namespace Talteto.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace Talteto.Gui.Properties {
+namespace Talteto.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

@@ -1,5 +1,6 @@
 using System.Windows.Controls;
-using Talteto.Gui.ViewModels;
+using Talteto.Patterns;
+using Talteto.ViewModels;
 
 namespace Talteto.Gui.Views
 {
@@ -15,7 +16,7 @@ namespace Talteto.Gui.Views
       InitializeComponent();
 
       // Gets its app information from App, so it sees the same fixed feature flags.
-      _donationViewModel = new DonationViewModel(App.GetAppInformation());
+      _donationViewModel = new DonationViewModel(App.GetAppInformation(), AbLog.Log.Instance, Mediator.Instance);
       DataContext = _donationViewModel;
     }
   }

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using Talteto.Gui.ViewModels;
+using Talteto.Patterns;
+using Talteto.ViewModels;
 
 namespace Talteto.Gui.Views
 {
@@ -17,7 +18,7 @@ namespace Talteto.Gui.Views
 
       // Uses the shared Log.Instance, which App has already checked and started before any view is
       // created.
-      _helpViewModel = new HelpViewModel(AbLog.Log.Instance);
+      _helpViewModel = new HelpViewModel(AbLog.Log.Instance, Mediator.Instance);
       DataContext = _helpViewModel;
     }
 

@@ -3,8 +3,7 @@ using System.IO;
 using AbApi.Models;
 using AbDownloader.Core;
 using AbDownloader.Data;
-using AbLog.Log;
-using Talteto.Gui.Patterns;
+using Talteto.Patterns;
 
 namespace Talteto.Gui.AbApi.Handler
 {
@@ -96,7 +95,7 @@ namespace Talteto.Gui.AbApi.Handler
                         // the next resume.
                         File.Delete(downloadStateFile);
                         Logger?.Info("Successfully downloaded file for " + _appName + " " + _version + ". File: " + sender.DownloadData?.DownloadLocation);
-                        Gui.Patterns.Mediator.NotifyColleagues(MediatorToken.UpdateAvailable);
+                        Mediator.Instance.NotifyColleagues(MediatorToken.UpdateAvailable);
                         break;
                     case DownloadState.UrlNotReachable:
                         Logger?.Error("Download URL is not reachable. File: " + sender.DownloadData?.DownloadLocation);

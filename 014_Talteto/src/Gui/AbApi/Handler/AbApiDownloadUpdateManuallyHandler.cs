@@ -1,5 +1,5 @@
 using AbApi.Models;
-using Talteto.Gui.Patterns;
+using Talteto.Patterns;
 
 namespace Talteto.Gui.AbApi.Handler
 {
@@ -9,7 +9,7 @@ namespace Talteto.Gui.AbApi.Handler
         {
             // The whole Data payload goes to colleagues unchanged. Nothing is prepared or checked
             // first.
-            Mediator.NotifyColleagues(MediatorToken.ManualUpdateAvailable, Data);
+            Mediator.Instance.NotifyColleagues(MediatorToken.ManualUpdateAvailable, Data);
         }
 
         public override void Prepare()
