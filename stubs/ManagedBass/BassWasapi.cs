@@ -3,7 +3,9 @@
 // After Start, a thread hands the registered WasapiProcedure 32-bit float samples at real-time
 // pace, read from the WAV file that the environment variable TALTETO_LOOPBACK_WAV names (what the
 // output "plays"), and silence once that file has ended or when none is named. The device's mix
-// format is that file's rate and channels, otherwise 44100 Hz stereo.
+// format is that file's rate and channels, otherwise 44100 Hz stereo. With WasapiInitFlags.Buffer,
+// GetData hands out the latest captured samples. SetNotify only takes the procedure: the stand-in's
+// default output never changes.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -27,7 +29,7 @@ namespace ManagedBass.Wasapi
     public enum WasapiInitFlags
     {
         Shared = 0,
-        /// <summary>Keep a buffer of the data (of no further use in the stand-in).</summary>
+        /// <summary>Keep a buffer of the latest data for GetData.</summary>
         Buffer = 1,
     }
 
@@ -88,9 +90,33 @@ namespace ManagedBass.Wasapi
                 }
 
                 _capture = new LoopbackCapture(source, Period > 0 ? Period : 0.01f, Procedure, User);
+                _capture.Buffered = (Flags & WasapiInitFlags.Buffer) != 0;
                 Bass.LastError = Errors.OK;
                 return true;
             }
+        }
+
+        /// <summary>Sets the procedure told of device changes (never called by the stand-in).</summary>
+        public static bool SetNotify(WasapiNotifyProcedure Procedure, IntPtr User = default(IntPtr))
+        {
+            Bass.LastError = Errors.OK;
+            return true;
+        }
+
+        /// <summary>
+        /// Copies the latest captured samples (32-bit float, oldest first) into Buffer: Length bytes,
+        /// at most what Buffer holds. Needs a device initialised with WasapiInitFlags.Buffer. Returns
+        /// the bytes copied, or -1 with LastError set.
+        /// </summary>
+        public static int GetData(float[] Buffer, int Length)
+        {
+            LoopbackCapture capture;
+            lock (_lock) capture = _capture;
+            if (capture == null) { Fail(Errors.Init); return -1; }
+            if (!capture.Buffered) { Fail(Errors.NotAvailable); return -1; }
+            int count = capture.CopyLatest(Buffer, Math.Min(Length / sizeof(float), Buffer.Length));
+            Bass.LastError = Errors.OK;
+            return count * sizeof(float);
         }
 
         public static bool GetInfo(out WasapiInfo Info)
@@ -177,6 +203,38 @@ namespace ManagedBass.Wasapi
 
             public ILoopbackSource Source { get; }
 
+            public bool Buffered { get; set; }
+
+            // The last second of samples, a ring that _recentEnd points into.
+            readonly object _recentLock = new object();
+            float[] _recent;
+            int _recentEnd;
+
+            void Remember(float[] samples, int count)
+            {
+                lock (_recentLock)
+                {
+                    if (_recent == null) _recent = new float[Source.SampleRate * Source.Channels];
+                    for (int i = Math.Max(0, count - _recent.Length); i < count; i++)
+                    {
+                        _recent[_recentEnd] = samples[i];
+                        _recentEnd = (_recentEnd + 1) % _recent.Length;
+                    }
+                }
+            }
+
+            public int CopyLatest(float[] buffer, int count)
+            {
+                lock (_recentLock)
+                {
+                    if (_recent == null) return 0;
+                    count = Math.Min(count, _recent.Length);
+                    for (int i = 0; i < count; i++)
+                        buffer[i] = _recent[(_recentEnd - count + i + _recent.Length) % _recent.Length];
+                    return count;
+                }
+            }
+
             public void Start()
             {
                 lock (_threadLock)
@@ -227,6 +285,7 @@ namespace ManagedBass.Wasapi
                         int count = frames * channels;
                         if (samples.Length < count) samples = new float[count];
                         Source.Read(samples, frames);
+                        if (Buffered) Remember(samples, count);
 
                         int bytes = count * sizeof(float);
                         if (bufferBytes < bytes)

@@ -357,7 +357,16 @@ namespace Talteto.ViewModels
             if (_recordingMode == RecordingMode.Playlist)
                 _songConversionQueue.Add(song, _language, _playlist);
             else
-                _songConversionQueue.Add(song, _language);
+                _songConversionQueue.Add(song, _language, null);
+        }
+
+        /// <summary>
+        /// Same as the application shutdown: stops the conversion queue and releases the recorder
+        /// and the silence player.
+        /// </summary>
+        public override void Shutdown()
+        {
+            ApplicationShutDown(null);
         }
 
         public override void RegisterCustomListeners()

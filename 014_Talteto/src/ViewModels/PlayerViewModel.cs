@@ -396,6 +396,19 @@ namespace Talteto.ViewModels
             Register(MediatorToken.Disconnected, Disconnected);
         }
 
+        /// <summary>
+        /// Drops the silence subscription, since the static event would keep this view model alive
+        /// and let it still disconnect, and ends a pending cover download without its handler.
+        /// </summary>
+        public override void Shutdown()
+        {
+            SpectrumAnalyzer.HasSilence -= StopRecording;
+            if (_webClient == null) return;
+            _webClient.DownloadDataCompleted -= DownloadDataCompleted;
+            _webClient.CancelAsync();
+            _webClient.Dispose();
+        }
+
         private void ForceStopSong(object obj)
         {
             // Bypasses the setter so the forced stop is not broadcast again as

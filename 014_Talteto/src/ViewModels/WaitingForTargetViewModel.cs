@@ -3,6 +3,7 @@ using AbCommons.Commands;
 using AbCommons.Helper;
 using AbLanguage.Interface;
 using AbLog.Commons.Interfaces;
+using Talteto.Patterns;
 using Talteto.Patterns.Interfaces;
 using Talteto.Streaming.Commons.Delegates;
 using Talteto.Streaming.Commons.Interfaces;

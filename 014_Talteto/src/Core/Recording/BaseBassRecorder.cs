@@ -240,6 +240,7 @@ namespace Talteto.Core.Recording
 
             while (BassWasapi.Free()) ;
             Bass.Free();
+            CloseWriter();
 
             if (!IsRecording)
             {
@@ -381,6 +382,7 @@ namespace Talteto.Core.Recording
         {
             _log?.Info($"Stopping Recording...");
             _isRecording = false;
+            CloseWriter();
             _currentAudioStreamingSource.StopRecording();
         }
         /// <summary>

@@ -6,7 +6,6 @@ using Talteto.Streaming.Commons.Interfaces;
 using System;
 using AbLog.Commons.Interfaces;
 using Talteto.Core.Commons.Enums;
-using Talteto.Core.Commons.Interfaces;
 using Talteto.Core.Commons.Models;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

@@ -157,11 +157,11 @@ namespace Talteto.Streaming.Commons.Listener
                 using (var tcpClient = new TcpClient())
                 {
                     var result = tcpClient.BeginConnect(host, port, null, null);
-                    var success = result.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(500));
+                    var success = result.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(500)) && tcpClient.Connected;
                     tcpClient.Close();
 
-                    // If the connect attempt finishes within 500 ms, the port is reported as
-                    // already in use.
+                    // If the connect attempt succeeds within 500 ms, the port is reported as
+                    // already in use (a refused attempt also ends, but leaves it unconnected).
                     if (success)
                     {
                         throw new HttpListenerException(Marshal.GetLastWin32Error(), $"Port for Browser Plugin Communication is already in use: Host '{host}' | Port '{port}'");
