@@ -5,7 +5,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using TagLib;
 using TagLib.Aac;
-using File = TagLib.Aac.File;
+using File = TagLib.File;
 
 namespace Mp3Lib
 {
@@ -94,7 +94,8 @@ namespace Mp3Lib
         public AacFile(string path)
         {
             if (string.IsNullOrEmpty(path)) throw new ArgumentNullException(nameof(path));
-            _aacFile = new File(path);
+            // Opened by its extension: the converter writes .m4a (MP4), whose tag is an Apple tag.
+            _aacFile = File.Create(path);
         }
         #endregion
 
@@ -114,8 +115,8 @@ namespace Mp3Lib
             // Every tag type is stripped, so fields not passed in here are lost on save;
             // clearOtherTags and setId3TagV1 have no effect.
             _aacFile.RemoveTags(TagTypes.AllTags);
-            // Recreates an empty ID3v2 tag; the setters below write into it.
-            _aacFile.GetTag(TagTypes.Id3v2, true);
+            // Recreates an empty Apple (MP4) tag; the setters below write into it.
+            _aacFile.GetTag(TagTypes.Apple, true);
 
             // An empty or null artist leaves performers empty rather than writing a blank value;
             // genre follows the same rule.

@@ -38,6 +38,14 @@ namespace AbRegistration.ViewModel
     }
 }
 
+namespace AbRegistration.Singleton
+{
+    /// <summary>The MP3 and FLAC converters import this namespace but use nothing of it; a namespace needs a type.</summary>
+    internal static class NamespaceHolder
+    {
+    }
+}
+
 namespace AbRegistration
 {
     public static class AbRegistrationFacade

@@ -24,7 +24,7 @@ namespace Talteto.Core.Converter
 
         #region Methods
 
-        public static List<ISongConverter> GetAllSongConverter(string folderPath, IAbLog log, Language language)
+        public static List<ISongConverter> GetAllSongConverters(string folderPath, IAbLog log, Language language)
         {
             if (string.IsNullOrWhiteSpace(folderPath))
             {
@@ -84,7 +84,7 @@ namespace Talteto.Core.Converter
         public static ISongConverter GetSongConverterBy(Guid currentConverterPlugin, Dictionary<string, string> songConverterSettings, Language language)
         {
             songConverterSettings.TryGetValue(currentConverterPlugin.ToString(), out string currentConverterPluginSettings);
-            // Returns null when nothing is cached, so GetAllSongConverter must run first.
+            // Returns null when nothing is cached, so GetAllSongConverters must run first.
             if (SongConverters == null || SongConverters.Count == 0)
             {
                 return null;

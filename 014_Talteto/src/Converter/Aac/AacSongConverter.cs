@@ -167,9 +167,8 @@ namespace Talteto.Converter.Aac
         {
             IMusicFile currentFile = new AacFile(song.FilePath);
 
-            // Artist and title are overwritten, but an album already in the file is kept.
-            // TrackNumber is narrowed to short.
-            currentFile.Save(song.Artist, song.Title, song.Album, "", (short)song.TrackNumber, null, albumImage, overWriteArtist: true, overwriteTitle: true, overWriteAlbum: false);
+            // Passes albumImage, so cover art is written. TrackNumber is narrowed to short.
+            currentFile.Save(song.Artist, song.Title, song.Album, "", (short)song.TrackNumber, null, albumImage, true, true, false);
         }
     }
 }
