@@ -702,7 +702,7 @@ namespace Talteto.ViewModels
                     Log?.Info($"Loading waveform for: {song.FilePath}");
 
                     // First peaks
-                    List<float> peaks = await _waveformService.GeneratePeaksAsync(song.FilePath, pixelWidth: 1000, token);
+                    List<float> peaks = await _waveformService.GeneratePeaksAsync(song.FilePath, targetPointCount: 1000, token);
                     // The service may finish after a newer load replaced the token. This drops its
                     // result so a stale waveform does not overwrite the current one.
                     token.ThrowIfCancellationRequested();

@@ -3,6 +3,7 @@ using Talteto.Core.Commons.Models;
 using Talteto.Core.Player.Delegates;
 using Talteto.Core.Player.Interfaces;
 using System;
+using System.Threading;
 
 namespace Talteto.Core.Player
 {
@@ -12,6 +13,8 @@ namespace Talteto.Core.Player
 
         private int _bassFileStream;
         private Song _song;
+        private Timer _endTimer;
+        private bool _wasPlaying;
 
         public TaltetoBassPlayer()
         {
@@ -65,6 +68,42 @@ namespace Talteto.Core.Player
         }
 
         /// <summary>
+        /// Frees the previous stream and opens a BASS stream on the song's file. If BASS cannot open
+        /// it (Bass.LastError tells why), the handle stays 0 and the other calls do nothing.
+        /// </summary>
+        public void Load(Song song)
+        {
+            if (_bassFileStream != 0)
+                Bass.StreamFree(_bassFileStream);
+
+            _song = song;
+            _wasPlaying = false;
+            _bassFileStream = Bass.CreateStream(song?.FilePath);
+
+            if (_endTimer == null)
+                _endTimer = new Timer(CheckForEnd, null, 250, 250);
+        }
+
+        /// <summary>
+        /// Raises OnPlaybackStopped once when a playing stream has stopped at its end; a stop or
+        /// pause before the end raises nothing.
+        /// </summary>
+        private void CheckForEnd(object state)
+        {
+            var stream = _bassFileStream;
+            var isPlaying = Bass.ChannelIsActive(stream) == ManagedBass.PlaybackState.Playing;
+
+            if (_wasPlaying && !isPlaying && Bass.ChannelGetPosition(stream) >= Bass.ChannelGetLength(stream))
+            {
+                _wasPlaying = false;
+                OnPlaybackStopped?.Invoke(new PlaybackStoppedEventArgs());
+                return;
+            }
+
+            _wasPlaying = isPlaying;
+        }
+
+        /// <summary>
         /// Works as a toggle: a playing stream is paused, anything else is started. Passing false
         /// continues from the current position instead of restarting.
         /// </summary>
@@ -99,6 +138,7 @@ namespace Talteto.Core.Player
             {
                 if (disposing)
                 {
+                    _endTimer?.Dispose();
                     Bass.StreamFree(_bassFileStream);
                 }
 

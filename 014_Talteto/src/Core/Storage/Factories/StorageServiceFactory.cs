@@ -21,10 +21,10 @@ namespace Talteto.Core.Storage.Factories
         }
         public static void ResetStorageServiceInstance(string path)
         {
-            if (!_storageServices.ContainsKey(path))
+            if (_storageServices.ContainsKey(path))
             {
                 _storageServices[path].Dispose();
-                _storageServices[path] = null;
+                _storageServices.Remove(path);
             }
         }
     }

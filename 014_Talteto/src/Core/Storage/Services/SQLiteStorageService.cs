@@ -79,7 +79,7 @@ namespace Talteto.Core.Storage.Services
 
         public void Dispose()
         {
-            throw new NotImplementedException();
+            _liteDatabase?.Dispose();
         }
 
         /// <summary>
