@@ -2,8 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using TagLib;
+using Talteto.Core.Commons.Helper;
 
 namespace Mp3Lib
 {
@@ -29,7 +29,7 @@ namespace Mp3Lib
         public string Genre => _file.Tag.FirstGenre;
         public short? TrackNum => (short)_file.Tag.Track;
         public short? Year => (short)_file.Tag.Year;
-        public ImageSource Image => GetImage();
+        public ImageSource Image => HasPicture() ? _file.Tag.Pictures[0].Data.Data.ToImage(null) : null;
         /// <summary>
         /// Null when the file has no cover (picture data of 4 bytes or fewer counts as none).
         /// </summary>
@@ -104,20 +104,6 @@ namespace Mp3Lib
         private bool HasPicture()
         {
             return _file.Tag.Pictures != null && _file.Tag.Pictures.Length > 0 && _file.Tag.Pictures[0].Data.Count > 4;
-        }
-
-        private ImageSource GetImage()
-        {
-            if (!HasPicture()) return null;
-            using (MemoryStream ms = new MemoryStream(_file.Tag.Pictures[0].Data.Data))
-            {
-                BitmapImage image = new BitmapImage();
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.StreamSource = ms;
-                image.EndInit();
-                return image;
-            }
         }
 
         #endregion

@@ -24,7 +24,8 @@ namespace AbLanguage
     /// Translations are string resources of the running WPF application: whatever its resources hold,
     /// plus, for the selected language, the plain resource dictionary &lt;program folder&gt;/Languages/&lt;culture&gt;.xaml
     /// and the dictionary "Languages/&lt;culture&gt;.xaml" compiled into each assembly given to AddDynamicAssembly.
-    /// English ("en") is always offered; every Languages/*.xaml file offers one more language.
+    /// The languages the program itself names (English, German, Brazilian Portuguese: its manuals) are
+    /// always offered; every further Languages/*.xaml file offers one more.
     /// Without a WPF application (e.g. under Mono) every key translates to itself.
     /// </summary>
     public class Language : AbLanguage.Interfaces.ILanguage
@@ -111,7 +112,8 @@ namespace AbLanguage
 
         private List<LanguageMeta> FindLanguages()
         {
-            var result = new List<LanguageMeta> { new LanguageMeta(CultureInfo.GetCultureInfo(DefaultLanguageName), _version) };
+            var result = new[] { DefaultLanguageName, "de", "pt-BR" }
+                .Select(name => new LanguageMeta(CultureInfo.GetCultureInfo(name), _version)).ToList();
             var folder = Path.Combine(ApplicationPathHelper.GetApplicationPath(), LanguageFolder);
             if (!Directory.Exists(folder))
                 return result;
