@@ -41,7 +41,7 @@ namespace Talteto.Core.Browsers
 
         public bool LaunchUrlChromiumBased(string url)
         {
-            return false;
+            return LaunchSingleBrowser(BrowserTypes.Vivaldi, url);
         }
 
         private IAbLog _logger;

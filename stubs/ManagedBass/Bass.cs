@@ -1,7 +1,7 @@
 // Stand-in for ManagedBass (.NET wrapper of the BASS audio library; a sound device and its driver,
 // not served by any registry): the output device's file streams, the recording-device calls and the
-// shared error state that the program uses. There is always one output device ready (no Init call
-// is needed); a stream's length comes from the file itself (read with TagLibSharp) and its position
+// shared error state that the program uses. Like the device, the output takes streams only between
+// Init and Free; a stream's length comes from the file itself (read with TagLibSharp) and its position
 // advances with the clock while it plays. No sound is made.
 using System;
 using System.Collections.Generic;
@@ -60,19 +60,34 @@ namespace ManagedBass
         static readonly object _lock = new object();
         static readonly Dictionary<int, FileChannel> _streams = new Dictionary<int, FileChannel>();
         static int _nextHandle = 0x10000;
+        static bool _initialized;
 
         // The stand-in has one recording device: the loopback capture of the output that
         // ManagedBass.Wasapi.BassWasapi serves.
         static readonly string[] _recordingDevices = { "Stereo Mix (stand-in loopback)" };
         static int _currentRecordingDevice = -1;
 
+        /// <summary>Initialises the default output device; a second call fails with Errors.Already.</summary>
+        public static bool Init()
+        {
+            lock (_lock)
+            {
+                if (_initialized) return Fail(Errors.Already, false);
+                _initialized = true;
+                LastError = Errors.OK;
+                return true;
+            }
+        }
+
         /// <summary>
-        /// Creates a stream for a file. The file must exist and be an audio file TagLibSharp can
+        /// Creates a stream for a file on the initialised output device (else Errors.Init). The file must exist and be an audio file TagLibSharp can
         /// read; Offset and Length (a part of the file) are not available in the stand-in.
         /// Returns the handle, or 0 with LastError set.
         /// </summary>
         public static int CreateStream(string File, long Offset = 0, long Length = 0, BassFlags Flags = BassFlags.Default)
         {
+            lock (_lock)
+                if (!_initialized) return Fail(Errors.Init, 0);
             if (Offset != 0 || Length != 0) return Fail(Errors.NotAvailable, 0);
             if (string.IsNullOrEmpty(File) || !System.IO.File.Exists(File)) return Fail(Errors.FileOpen, 0);
 
@@ -113,12 +128,13 @@ namespace ManagedBass
             }
         }
 
-        /// <summary>Frees every stream of the output device.</summary>
+        /// <summary>Frees every stream of the output device and the device itself, until the next Init.</summary>
         public static bool Free()
         {
             lock (_lock)
             {
                 _streams.Clear();
+                _initialized = false;
                 LastError = Errors.OK;
                 return true;
             }

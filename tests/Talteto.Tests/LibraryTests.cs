@@ -129,8 +129,9 @@ namespace Talteto.Tests
         [Fact]
         public async Task WaveformPeaksFollowTheLoudness()
         {
-            // One second of tone, then one second of silence.
-            var path = Wav("half.wav", "sine=duration=1", "-af apad=whole_dur=2");
+            // One second of tone, then silence up to 88,250 stereo frames: 176,500 samples make blocks
+            // of 1,765 for 100 points, an odd count that would split a frame.
+            var path = Wav("half.wav", "sine=duration=1", "-af apad=whole_len=88250");
 
             var peaks = await new WaveformService(Log.Instance).GeneratePeaksAsync(path, 100);
 

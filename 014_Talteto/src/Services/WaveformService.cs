@@ -64,6 +64,8 @@ namespace Talteto.Services
                         
                         // Protect against zero size blocks for very short files or excessively large target counts
                         if (blockSize < 1) blockSize = 1;
+                        // A read must cover whole frames (one sample per channel), or the WAV reader refuses it.
+                        blockSize = Math.Max(1, blockSize / reader.WaveFormat.Channels) * reader.WaveFormat.Channels;
 
                         // Blocks span interleaved channels, so one peak covers all channels
                         // together.

@@ -1,3 +1,4 @@
+using AbDefault;
 using ManagedBass;
 using Talteto.Core.Commons.Models;
 using Talteto.Core.Player.Delegates;
@@ -15,6 +16,7 @@ namespace Talteto.Core.Player
         private Song _song;
         private Timer _endTimer;
         private bool _wasPlaying;
+        private SynchronizationContext _loadContext;
 
         public TaltetoBassPlayer()
         {
@@ -68,16 +70,22 @@ namespace Talteto.Core.Player
         }
 
         /// <summary>
-        /// Frees the previous stream and opens a BASS stream on the song's file. If BASS cannot open
-        /// it (Bass.LastError tells why), the handle stays 0 and the other calls do nothing.
+        /// Frees the previous stream, initialises the default output device (again after the
+        /// recorder freed it) and opens a BASS stream on the song's file. If BASS cannot open it
+        /// (Bass.LastError tells why), the handle stays 0 and the other calls do nothing.
+        /// OnPlaybackStopped is raised on the context of the thread that called Load.
         /// </summary>
         public void Load(Song song)
         {
             if (_bassFileStream != 0)
                 Bass.StreamFree(_bassFileStream);
 
+            if (!Bass.Init() && Bass.LastError != Errors.Already)
+                AbstractApplication.Log?.Error($"Could not initialise the output device. Error: {Bass.LastError}");
+
             _song = song;
             _wasPlaying = false;
+            _loadContext = SynchronizationContext.Current;
             _bassFileStream = Bass.CreateStream(song?.FilePath);
 
             if (_endTimer == null)
@@ -96,7 +104,8 @@ namespace Talteto.Core.Player
             if (_wasPlaying && !isPlaying && Bass.ChannelGetPosition(stream) >= Bass.ChannelGetLength(stream))
             {
                 _wasPlaying = false;
-                OnPlaybackStopped?.Invoke(new PlaybackStoppedEventArgs());
+                // Without a context of Load's thread, the plain context raises it on a pool thread.
+                (_loadContext ?? new SynchronizationContext()).Post(_ => OnPlaybackStopped?.Invoke(new PlaybackStoppedEventArgs()), null);
                 return;
             }
 
