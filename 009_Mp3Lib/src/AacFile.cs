@@ -112,10 +112,11 @@ namespace Mp3Lib
             // Ensures an ID3v2 tag exists before removal, so the pictures captured above are read
             // from the tag as it stood on disk.
             _aacFile.GetTag(TagTypes.Id3v2);
-            // Every tag type is stripped, so fields not passed in here are lost on save;
-            // clearOtherTags and setId3TagV1 have no effect.
-            _aacFile.RemoveTags(TagTypes.AllTags);
-            // Recreates an empty Apple (MP4) tag; the setters below write into it.
+            // With clearOtherTags every tag type is stripped, so fields not passed in here are
+            // lost on save; setId3TagV1 has no effect.
+            if (clearOtherTags) _aacFile.RemoveTags(TagTypes.AllTags);
+            // The Apple (MP4) tag, created empty when it is missing; the setters below write into
+            // it.
             _aacFile.GetTag(TagTypes.Apple, true);
 
             // An empty or null artist leaves performers empty rather than writing a blank value;

@@ -43,8 +43,8 @@ namespace Talteto.Streaming.ExtensionInstaller
                 Console.WriteLine("for Mozilla Firefox and Google Chrome");
 
                 // Environment.Exit ends the process at once, so the switch below never runs with
-                // zero or more than two arguments.
-                if (args.Length < 1)
+                // fewer or more than two arguments: each verb needs its target.
+                if (args.Length < 2)
                 {
                     AbLog.Log.Instance?.Error("Too few arguments.");
                     Console.WriteLine("Error: Too few arguments.");

@@ -1,8 +1,8 @@
 // Stand-in for CSCore (.NET audio library over Windows Core Audio, WASAPI and Media Foundation; a
 // sound device and its driver, not served by any registry): what the program uses of it. There is
-// one active render device; CodecFactory opens a file as a source whose length comes from the file
-// itself (read with TagLibSharp); WasapiOut "plays" a source by advancing its position with the
-// clock and stops at its end. No sound is made.
+// one active render device; CodecFactory opens a file, and MediaFoundationDecoder a stream, as a
+// source whose length comes from the audio itself (read with TagLibSharp); WasapiOut "plays" a
+// source by advancing its position with the clock and stops at its end. No sound is made.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -59,7 +59,7 @@ namespace CSCore.Codecs
             return new FileWaveSource(duration);
         }
 
-        sealed class FileWaveSource : IWaveSource
+        internal sealed class FileWaveSource : IWaveSource
         {
             readonly TimeSpan _length;
             TimeSpan _position;
@@ -101,6 +101,54 @@ namespace CSCore.MediaFoundation
     public class MediaFoundationException : Exception
     {
         public MediaFoundationException(string message, Exception innerException = null) : base(message, innerException) { }
+    }
+
+    /// <summary>
+    /// Opens audio held in a stream. Its length is read with TagLibSharp, which is told each of the
+    /// formats in turn, as the stream has no name to tell it by.
+    /// </summary>
+    public class MediaFoundationDecoder : IWaveSource
+    {
+        readonly IWaveSource _source;
+
+        public MediaFoundationDecoder(System.IO.Stream stream)
+        {
+            if (stream == null) throw new ArgumentNullException(nameof(stream));
+            foreach (var mimeType in new[] { "taglib/wav", "taglib/mp3", "taglib/flac", "taglib/m4a", "taglib/ogg" })
+            {
+                try
+                {
+                    stream.Position = 0;
+                    using (var file = TagLib.File.Create(new StreamAbstraction(stream), mimeType, TagLib.ReadStyle.Average))
+                    {
+                        if (file.Properties == null || file.Properties.AudioChannels <= 0) continue;
+                        _source = new Codecs.CodecFactory.FileWaveSource(file.Properties.Duration);
+                        return;
+                    }
+                }
+                catch (TagLib.CorruptFileException) { }
+                catch (TagLib.UnsupportedFormatException) { }
+            }
+            throw new MediaFoundationException("No audio stream in the given stream.");
+        }
+
+        public TimeSpan GetLength() => _source.GetLength();
+        public TimeSpan GetPosition() => _source.GetPosition();
+        public void SetPosition(TimeSpan position) => _source.SetPosition(position);
+        public void Dispose() => _source.Dispose();
+
+        /// <summary>The caller's stream, left open when TagLibSharp closes the file.</summary>
+        sealed class StreamAbstraction : TagLib.File.IFileAbstraction
+        {
+            readonly System.IO.Stream _stream;
+
+            public StreamAbstraction(System.IO.Stream stream) { _stream = stream; }
+
+            public string Name => "stream";
+            public System.IO.Stream ReadStream => _stream;
+            public System.IO.Stream WriteStream => _stream;
+            public void CloseStream(System.IO.Stream stream) { }
+        }
     }
 }
 

@@ -124,6 +124,27 @@ namespace Talteto.Tests
             File.Delete(reply);
         }
 
+        private class ShutdownProbe : Talteto.ViewModels.Base.TaltetoViewModel
+        {
+            public int Shutdowns;
+            public ShutdownProbe() : base(AbLog.Log.Instance, Talteto.Patterns.Mediator.Instance) { }
+            public override void RegisterCustomListeners() { }
+            public override void Shutdown() => Shutdowns++;
+        }
+
+        private class OtherShutdownProbe : ShutdownProbe { }
+
+        [Fact]
+        public void ApplicationShutdownRunsTheShutdownOfEveryViewModel()
+        {
+            var first = new ShutdownProbe();
+            var second = new OtherShutdownProbe();
+
+            Mediator.Instance.NotifyColleagues(MediatorToken.ApplicationShutdown);
+
+            Assert.Equal(new[] { 1, 1 }, new[] { first.Shutdowns, second.Shutdowns });
+        }
+
         private static int FreePort()
         {
             var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using AbDefault;
@@ -87,6 +88,19 @@ namespace Talteto.Tests
 
             // A run that fails ends with false, not with an exception.
             Assert.False(ffmpeg.Call($"-i \"{Path.Combine(_dir, "missing.wav")}\" -f null -"));
+            // A relative path is found in the given working directory, by ffprobe too.
+            Assert.True(ffmpeg.Call("-i song.wav -f null -", _dir));
+            var probe = new FFprobeConsoleWrapper(null);
+            var probed = new List<string>();
+            probe.OnErrorDataReceived += (s, e) => probed.Add(e.Data);
+            probe.Call("-v quiet -print_format json -show_streams song.wav", _dir);
+            Assert.Contains(probed, l => l.Contains("\"channels\": 2"));
+
+            // Without the executables the calls end at once instead of waiting for output.
+            typeof(FfmpegConsoleWrapper).GetField("_ffmpegPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ffmpeg, Path.Combine(_dir, "ffmpeg.exe"));
+            typeof(FFprobeConsoleWrapper).GetField("_ffprobePath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(probe, Path.Combine(_dir, "ffprobe.exe"));
+            Assert.True(System.Threading.Tasks.Task.Run(() => Assert.False(ffmpeg.Call("-version"))).Wait(10000));
+            Assert.True(System.Threading.Tasks.Task.Run(() => probe.Call("-version")).Wait(10000));
         }
 
         [Fact]
@@ -101,11 +115,11 @@ namespace Talteto.Tests
             normalization.OnSongNormalizationFinished += i => events.Add("finished");
 
             Assert.True(normalization.IsFfmpegExeAvailable());
-            normalization.Normalize(new Song { FilePath = wav }, Guid.NewGuid(), -24d, 7d, -2d);
+            normalization.Normalize(new Song { FilePath = wav }, Guid.NewGuid(), -16d, 7d, -1d);
 
             Assert.Equal(new[] { "started", "finished" }, events);
             Assert.Equal(100, progress.Max());
-            Assert.InRange(IntegratedLoudness(wav), -25, -23);
+            Assert.InRange(IntegratedLoudness(wav), -17, -15);
             Assert.Contains("44100 Hz, stereo, s16", Ffmpeg($"-i \"{wav}\""));
             Assert.Single(Directory.GetFiles(_dir));
         }
@@ -194,6 +208,11 @@ namespace Talteto.Tests
             song.Title = "???";
             song.TrackNumber = 0;
             Assert.Equal("Unknown Title - ACDC", naming.GenerateFileName(NamingSchemeFactory.GetNamingSchemeById(9), song));
+
+            // A language change refills the list that the settings screen already holds.
+            var schemes = NamingSchemeFactory.NamingSchemes;
+            NamingSchemeFactory.Refresh();
+            Assert.Equal(12, schemes.Count);
         }
     }
 }

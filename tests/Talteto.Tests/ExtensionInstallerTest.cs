@@ -32,10 +32,10 @@ namespace Talteto.Tests
             }
         }
 
-        private static string ChromePath()
+        private static string ChromeValue(string name = "Path")
         {
             using (var key = Registry.LocalMachine.OpenSubKey(ChromeKey))
-                return key?.GetValue("Path") as string;
+                return key?.GetValue(name) as string;
         }
 
         private static string FirefoxPath()
@@ -51,11 +51,12 @@ namespace Talteto.Tests
             Registry.LocalMachine.CreateSubKey(@"Software\Wow6432Node")?.Close();
 
             Assert.Equal(0, RunInstaller("install", "all"));
-            Assert.EndsWith("talteto_chrome_0.4.48.crx", ChromePath());
+            Assert.EndsWith("talteto_chrome_0.4.48.crx", ChromeValue());
+            Assert.Equal("0.4.48", ChromeValue("Version"));
             Assert.EndsWith("talteto_title_discover-0.4.48-an+fx-windows.xpi", FirefoxPath());
 
             Assert.Equal(0, RunInstaller("uninstall", "chrome"));
-            Assert.Null(ChromePath());
+            Assert.Null(ChromeValue());
             Assert.NotNull(FirefoxPath());
 
             Assert.Equal(0, RunInstaller("UNINSTALL", "firefox"));
@@ -65,8 +66,9 @@ namespace Talteto.Tests
         [Fact]
         public void WrongArgumentCountsEndWithTheirCodes()
         {
-            // Exit codes -2 and -3 as a byte.
+            // Exit codes -2 and -3 as a byte; a verb needs its target.
             Assert.Equal(254, RunInstaller());
+            Assert.Equal(254, RunInstaller("install"));
             Assert.Equal(253, RunInstaller("install", "chrome", "firefox"));
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -83,6 +84,11 @@ namespace Talteto.Tests
             File.Delete(removedLater);
             Assert.True(scans.Wait(10000));
             Assert.Equal(new[] { "kept.wav" }, StoredFiles());
+
+            // Once nobody listens, the folder watch's timer raises nothing. (It fires on a pool
+            // thread, whose exceptions the test host swallows, so it is called here.)
+            repository.OnDataSourceUpdated -= manager.RefreshAsync;
+            typeof(LiteDbSongRepository).GetMethod("OnDataSourceUpdatedTimerCallback", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(repository, new object[] { null });
         }
 
         [Theory]

@@ -1,11 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using System.Threading.Tasks;
 using Talteto.Core.Commons.Enums;
 using Talteto.Core.Commons.Models;
@@ -35,6 +36,13 @@ namespace Talteto.Tests
             Directory.Delete(_folder, true);
         }
 
+        /// <summary>Runs what is posted to it one after another on the thread that drains it.</summary>
+        private sealed class UiThreadContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<Action> Queue = new BlockingCollection<Action>();
+            public override void Post(SendOrPostCallback d, object state) => Queue.Add(() => d(state));
+        }
+
         private static string Track(string title, int position) =>
             "{\"SongTitle\":\"" + title + "\",\"SongArtist\":\"Artist\",\"SongAlbum\":\"Album\",\"IsPlaying\":true," +
             "\"PlaybackPosition\":" + position + ",\"PlaybackDuration\":200}";
@@ -49,9 +57,8 @@ namespace Talteto.Tests
             Environment.SetEnvironmentVariable("TALTETO_LOOPBACK_WAV", sine);
 
             // SpotifyWeb's constructor names WPF's Application, which Mono lacks, so the source is
-            // made without it; of what the constructor does, Init leaves only this field unset.
+            // made without it; Init sets what the constructor would.
             var source = (SpotifyWeb)FormatterServices.GetUninitializedObject(typeof(SpotifyWeb));
-            typeof(BaseWebAudioStreamingSource).GetField("_oldRawJsonData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(source, "");
             // The program gives web sources the StereomixBassRecorder, whose song stop reads
             // App.IsWebsiteVersion (WPF); this recorder differs only in that stop.
             var recorder = new UserControlledBassRecorder(source, _folder, _folder);
@@ -67,9 +74,21 @@ namespace Talteto.Tests
             recorder.OnStreamIsConnected += () => connected.TrySetResult(true);
             // As HomeViewModel does once the extension has reported the first track.
             recorder.OnAudioSourceIsReady += () => recorder.Connect(null, RecordingMode.Single);
+            // As on the program's UI thread, the readiness check reports back to the preparing
+            // thread; a second prepare while the first still waits for the extension takes its place.
+            var prepared = new ManualResetEventSlim();
+            var ui = new UiThreadContext();
+            new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(ui);
+                recorder.PrepareForConnection();
+                recorder.PrepareForConnection();
+                prepared.Set();
+                foreach (var work in ui.Queue.GetConsumingEnumerable()) work();
+            }).Start();
             try
             {
-                recorder.PrepareForConnection();
+                Assert.True(prepared.Wait(5000));
 
                 Assert.Equal("Thanks", await Post(Track("A", 10)));
                 Assert.Same(connected.Task, await Task.WhenAny(connected.Task, Task.Delay(10000)));
@@ -111,6 +130,7 @@ namespace Talteto.Tests
             finally
             {
                 recorder.Disconnect();
+                ui.Queue.CompleteAdding();
             }
             // Disconnecting frees the port.
             await Assert.ThrowsAnyAsync<WebException>(() => Post(Track("C", 0)));

@@ -214,38 +214,43 @@ namespace Talteto.Converter
                         int attempt = 0;
                         bool retryScheduled = false;
                         ISongConverter songConverter = item.SongConverter;
-                        // A converter can be shared by several queued items. Clearing its handlers
-                        // first prevents each subscription from adding duplicate progress and
-                        // finish events.
-                        songConverter.ClearEventInvocations("OnSongConversionStarted");
-                        songConverter.ClearEventInvocations("OnSongConversionProgress");
-                        songConverter.ClearEventInvocations("OnSongConversionFinished");
-                        songConverter.ClearEventInvocations("OnSongConversionFailed");
-                        songConverter.Init(_log, "");
-                        songConverter.CurrentNamingScheme = item.NamingScheme;
-                        songConverter.OnSongConversionStarted += OnSongConversionStarted;
-                        songConverter.OnSongConversionProgress += OnSongConversionProgress;
-                        songConverter.OnSongConversionFinished += OnSongConversionFinished;
-                        songConverter.OnSongConversionFailed += OnSongConversionFailed;
-                        // Makes up to 10 attempts with a 2-second pause after each failure, so a
-                        // persistently failing song blocks this worker for about 20 seconds.
-                        // Failures inside this loop are only logged, and OnConversionFailed is not
-                        // raised for them.
-                        do
+                        // A converter can be shared by several queued items, so one worker at a
+                        // time sets it up and converts with it. Clearing its handlers first
+                        // prevents each subscription from adding duplicate progress and finish
+                        // events.
+                        lock (songConverter)
                         {
-                            try
+                            songConverter.ClearEventInvocations("OnSongConversionStarted");
+                            songConverter.ClearEventInvocations("OnSongConversionProgress");
+                            songConverter.ClearEventInvocations("OnSongConversionFinished");
+                            songConverter.ClearEventInvocations("OnSongConversionFailed");
+                            songConverter.Init(_log, "");
+                            songConverter.CurrentNamingScheme = item.NamingScheme;
+                            songConverter.OnSongConversionStarted += OnSongConversionStarted;
+                            songConverter.OnSongConversionProgress += OnSongConversionProgress;
+                            songConverter.OnSongConversionFinished += OnSongConversionFinished;
+                            songConverter.OnSongConversionFailed += OnSongConversionFailed;
+                            // Makes up to 10 attempts with a 2-second pause after each failure, so a
+                            // persistently failing song blocks this worker for about 20 seconds.
+                            // Failures inside this loop are logged, and OnConversionFailed is raised
+                            // when the last attempt fails.
+                            do
                             {
-                                songConverter.Convert(item.Song, item.BaseFolder, item.CacheFolder, item.Id, item.PlaylistName);
-                                retryScheduled = false;
-                            }
-                            catch (Exception e)
-                            {
-                                _log.Error("Failed while converting. Trying again", e);
-                                Thread.Sleep(2000);
-                                retryScheduled = true;
-                                attempt++;
-                            }
-                        } while (retryScheduled && attempt < 10);
+                                try
+                                {
+                                    songConverter.Convert(item.Song, item.BaseFolder, item.CacheFolder, item.Id, item.PlaylistName).GetAwaiter().GetResult();
+                                    retryScheduled = false;
+                                }
+                                catch (Exception e)
+                                {
+                                    _log.Error("Failed while converting. Trying again", e);
+                                    Thread.Sleep(2000);
+                                    retryScheduled = true;
+                                    attempt++;
+                                    if (attempt == 10) OnSongConversionFailed(item.Id, item.Song, e);
+                                }
+                            } while (retryScheduled && attempt < 10);
+                        }
                     }
                     catch (Exception e)
                     {

@@ -217,9 +217,11 @@ namespace Talteto
         Log.Instance.Error("Failed to convert buffered log items.", exc);
       }
 
+      // Before registration or the language choice there is no user or language yet; the report
+      // goes without them.
       bugReport = BugReporter.CreateBugReport(GetAppInformation(), ex, serializedLogItems,
-              RegistrationApi.GetUser().Email, "70", RegistrationApi.GetUser().AbUserId,
-              LanguageHelper.Instance.SelectedLanguage.LanguageName);
+              RegistrationApi.GetUser()?.Email, "70", RegistrationApi.GetUser()?.AbUserId,
+              LanguageHelper.Instance.SelectedLanguage?.LanguageName);
       BugReporter.ShowBugReporterPopup(bugReport, null, true);
     }
 
@@ -257,8 +259,9 @@ namespace Talteto
           }
         }
 
-        // Registration returning false closes the application without ever showing a window.
-        if (result.Result)
+        // Registration returning false, or failing, closes the application without ever showing
+        // a window.
+        if (result.Exception == null && result.Result)
         {
           Current.Dispatcher.BeginInvoke((Action)(() =>
           {

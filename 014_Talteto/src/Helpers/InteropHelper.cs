@@ -24,9 +24,13 @@ namespace Talteto.Helpers
                 case PlatformID.Unix:
                 case PlatformID.MacOSX:
                     var old_value = Environment.GetEnvironmentVariable(LD_LIBRARY_PATH);
-                    // Nothing is set when the variable is unset or blank. The test is a substring
+                    // An unset or blank variable becomes the path itself. The test is a substring
                     // match, so a path contained in a longer entry counts as present.
-                    if (!string.IsNullOrWhiteSpace(old_value) && !old_value.Contains(path))
+                    if (string.IsNullOrWhiteSpace(old_value))
+                    {
+                        Environment.SetEnvironmentVariable(LD_LIBRARY_PATH, path);
+                    }
+                    else if (!old_value.Contains(path))
                     {
                         Environment.SetEnvironmentVariable(LD_LIBRARY_PATH, old_value + System.IO.Path.PathSeparator + path);
                     }

@@ -39,8 +39,9 @@ namespace Talteto.Patterns
         }
 
         /// <summary>
-        /// A callback is dropped if one with the same method name and declaring type is already
-        /// registered for the token, even when it targets another object instance.
+        /// A callback is dropped if one with the same method name and declaring type, on an object
+        /// of the same type, is already registered for the token, even when it targets another
+        /// object instance. So a method of a base class is registered once for each derived type.
         /// </summary>
         public void Register(MediatorToken token, Action<object> callback)
         {
@@ -56,7 +57,8 @@ namespace Talteto.Patterns
                 var isInList = false;
                 foreach (var item in _plDict[token])
                 {
-                    if (item.Method.Name == callback.Method.Name && item.Method.DeclaringType.FullName == callback.Method.DeclaringType.FullName)
+                    if (item.Method.Name == callback.Method.Name && item.Method.DeclaringType.FullName == callback.Method.DeclaringType.FullName
+                        && item.Target?.GetType() == callback.Target?.GetType())
                         isInList = true;
                 }
 

@@ -37,7 +37,7 @@ namespace Talteto.ViewModels
 
         public event Action<Song> OnStopRecording;
 
-        private readonly WebClient _webClient;
+        private WebClient _webClient;
         private readonly string _imageSource;
         private string _songInformation;
         private BitmapImage _backgroundImage;
@@ -321,9 +321,11 @@ namespace Talteto.ViewModels
 
         private void RecordingState(object obj)
         {
-            // The cast throws if the payload is not a bool.
+            // The cast throws if the payload is not a bool. The state was changed elsewhere, so it
+            // is mirrored without the setter, which would broadcast it back as a switch.
             if (IsRecording == (bool)obj) return;
-            IsRecording = (bool)obj;
+            _isRecording = (bool)obj;
+            InvokePropertyChanged(nameof(IsRecording));
         }
         private void AlbumLoaded(object obj)
         {
@@ -336,6 +338,9 @@ namespace Talteto.ViewModels
                 // Throws on a relative or malformed address.
                 var uri = new Uri(albumEventArgs.LargeAlbumImageUri, UriKind.Absolute);
                 _albumURL = ZlpPathHelper.Combine(_taltetoSettings.CachePath, PathHelper.GetTaltetoRandomFileName());
+                // A cancelled client stays busy until its completion has run, so each download gets a new client.
+                _webClient = new WebClient();
+                _webClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(DownloadDataCompleted);
                 // The cache path is passed only as the user token; the bytes are downloaded into
                 // memory.
                 _webClient.DownloadDataAsync(uri, _albumURL);

@@ -322,14 +322,14 @@ namespace Talteto.ViewModels
 
                 JObject jsonData = eventData.Data;
 
-                string url = (string)jsonData["url"];
+                Uri uri = new Uri((string)jsonData["url"]);
 
                 Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                 {
                     // Guid.Empty is used because this notification is never looked up again.
                     _notificationStack?.AddNotification(new Notification(Guid.Empty)
                     {
-                        Content = new ManualUpdateNotification(new Uri(url)),
+                        Content = new ManualUpdateNotification(uri),
                         Title = "Update"
                     });
                 }));

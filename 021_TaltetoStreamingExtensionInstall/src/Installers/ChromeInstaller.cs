@@ -92,7 +92,7 @@ namespace Talteto.Streaming.ExtensionInstaller.Installers
                 // Together with Path, this value is written into the subkey named by the extension
                 // id.
                 extensionKey?.SetValue("update_url", "https://clients2.google.com/service/update2/crx", RegistryValueKind.String);
-                extensionKey?.SetValue("Version", "1.0.1", RegistryValueKind.String);
+                extensionKey?.SetValue("Version", extensionVersion, RegistryValueKind.String);
             }
             catch (Exception)
             {   // No debug break point for 'normal' user.

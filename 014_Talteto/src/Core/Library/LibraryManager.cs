@@ -18,8 +18,9 @@ namespace Talteto.Core.Library
     {
         private string _libraryDirectory;
         /// <summary>
-        /// Both load entry points return at once while this is true. CollectAllSongs sets it on
-        /// entry and clears it on success and on failure.
+        /// Both load entry points return at once while this is true. LoadSongsAsync sets it before
+        /// it starts the worker task, CollectAllSongs on entry; CollectAllSongs clears it on
+        /// success and on failure.
         /// </summary>
         private bool _isSynching;
         private ISongRepository _songRepository;
@@ -90,6 +91,9 @@ namespace Talteto.Core.Library
             // Songs is emptied on the calling thread. The loaded songs are delivered through
             // OnSongsLoaded.
             Songs.Clear();
+            // Set here, not only in the worker, so a second call made before the worker starts is
+            // turned away too.
+            _isSynching = true;
             Task.Factory.StartNew(() => CollectAllSongs());
         }
 

@@ -85,7 +85,7 @@ namespace Talteto.Core.Player
                 // next one.
                 _volume = Math.Min(1.0f, Math.Max(value / 100.0f, 0));
 
-                if (_soundOut != null && _soundOut.PlaybackState != CSCore.SoundOut.PlaybackState.Stopped)
+                if (_soundOut != null)
                 {
                     _soundOut.Volume = Math.Min(1.0f, Math.Max(value / 100.0f, 0));
                 }
@@ -180,6 +180,8 @@ namespace Talteto.Core.Player
 
             //Clean up
             Dispose();
+
+            _soundSource = new MediaFoundationDecoder(soundSource);
 
             InitializeSoundOut(mmDevice);
         }

@@ -58,6 +58,7 @@ namespace Talteto.Core.Recording
         private readonly WasapiProcedure _wasapiProcedure;
         private readonly WasapiNotifyProcedure _wasapiNotifyProcedure;
         private readonly BackgroundWorker _isAudioSourceReadyWorker;
+        private bool _restartAudioSourceReadyWorker;
 
         public IAudioStreamingSource AudioStreamingSource
         {
@@ -233,6 +234,12 @@ namespace Talteto.Core.Recording
                 OnAudioSourceIsReady();
                 _log?.Info($"AudioSource signal is ready.");
             }
+            // A check cancelled by PrepareForConnection starts again here, once the worker is free.
+            if (_restartAudioSourceReadyWorker)
+            {
+                _restartAudioSourceReadyWorker = false;
+                _isAudioSourceReadyWorker.RunWorkerAsync();
+            }
         }
         private void OnAudioStreamingSourceDisconnected(StreamIsDisconnectedEventArgs e)
         {
@@ -299,12 +306,13 @@ namespace Talteto.Core.Recording
         }
         void WasapiNotifyProc(WasapiNotificationType notify, int device, IntPtr user)
         {
-            // When the default output changes, WASAPI is stopped, reinitialised on the new default
-            // device and restarted.
+            // When the default output changes, WASAPI is stopped, freed from the old device,
+            // reinitialised on the new default device and restarted.
             if (notify == WasapiNotificationType.DefaultOutput)
             {
                 // restart the output now
                 BassWasapi.Stop(true);
+                BassWasapi.Free();
                 this.InitializeBass();
                 BassWasapi.Start();
             }
@@ -344,12 +352,12 @@ namespace Talteto.Core.Recording
 
             _log?.Debug("Starting _isAudioSourceReadyWorker");
             // RunWorkerAsync throws while the worker is busy, so a running check is cancelled
-            // before it is started again.
+            // before it is started again. The worker is free only once its completed handler has
+            // run, which may be queued to this very thread, so that handler starts the new check.
             if (_isAudioSourceReadyWorker.IsBusy)
             {
+                _restartAudioSourceReadyWorker = true;
                 _isAudioSourceReadyWorker.CancelAsync();
-                while (_isAudioSourceReadyWorker.CancellationPending) { }
-                _isAudioSourceReadyWorker.RunWorkerAsync();
             }
             else
             {

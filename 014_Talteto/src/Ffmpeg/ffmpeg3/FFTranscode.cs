@@ -67,7 +67,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
                 // Exited is only raised when EnableRaisingEvents is true.
                 _ffmpeg.EnableRaisingEvents = true;
 
-                _ffmpeg.StartInfo.WorkingDirectory = workingDirectory;
+                processStartInfo.WorkingDirectory = workingDirectory;
                 _ffmpeg.StartInfo = processStartInfo;
                 _log?.Debug($"Working Directory: {_ffmpeg.StartInfo.WorkingDirectory}");
 
@@ -103,20 +103,28 @@ namespace Talteto.Ffmpeg.ffmpeg3
                         // Write.
                         Connected();
 
-                        while (true)
+                        // Each chunk is handed on as read, and its length can be below 4096. An
+                        // empty chunk means ffmpeg has closed stdout.
+                        byte[] chunk;
+                        while ((chunk = reader.ReadBytes(4096)).Length > 0)
                         {
-                            // Each chunk is handed on as read, and its length can be below 4096.
-                            OnOutputDataReceived(reader.ReadBytes(4096));
+                            OnOutputDataReceived(chunk);
                         }
                     }
                     catch (Exception ex)
                     {
                         _log?.Error($"Error while sending data with ffmpeg. Commandline: {additionalArguments}", ex);
                     }
+                    // ReSharper disable once AccessToDisposedClosure
+                    outputWaitHandle.Set();
                 }
                 catch (Exception ex)
                 {
                     _log?.Error($"Error while recording with ffmpeg. Commandline: {additionalArguments}", ex);
+                    // ffmpeg did not start, so neither stream is read and nothing else releases
+                    // the waits below.
+                    outputWaitHandle.Set();
+                    errorWaitHandle.Set();
                 }
                 finally
                 {

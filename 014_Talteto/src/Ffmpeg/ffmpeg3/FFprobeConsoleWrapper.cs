@@ -54,10 +54,11 @@ namespace Talteto.Ffmpeg.ffmpeg3
                     CreateNoWindow = true
                 };
 
-                process.StartInfo.WorkingDirectory = workingDirectory;
+                processStartInfo.WorkingDirectory = workingDirectory;
                 process.StartInfo = processStartInfo;
                 _log?.Debug("Working Directory: " + process.StartInfo.WorkingDirectory);
 
+                var isReading = false;
                 try
                 {
                     // Standard output lines are what OnErrorDataReceived raises; standard error
@@ -86,9 +87,12 @@ namespace Talteto.Ffmpeg.ffmpeg3
                         }
                     };
                     process.Start();
-                    process.PriorityClass = ProcessPriorityClass.BelowNormal;
+                    // Reading begins before the priority is set: a process that has already
+                    // exited makes that setter throw, and its streams must still reach their end.
                     process.BeginOutputReadLine();
                     process.BeginErrorReadLine();
+                    isReading = true;
+                    process.PriorityClass = ProcessPriorityClass.BelowNormal;
                     if (process.WaitForExit(_timeout))
                     {
                         exitCode = process.ExitCode;
@@ -100,6 +104,12 @@ namespace Talteto.Ffmpeg.ffmpeg3
                 }
                 catch (Exception ex) {
                     _log?.Error("Error while working with ffprobe. Commandline: " + additionalArguments, ex);
+                    if (!isReading)
+                    {
+                        // ffprobe did not start, so no stream will end and release the waits below.
+                        outputWaitHandle.Set();
+                        errorWaitHandle.Set();
+                    }
                 }
                 finally
                 {

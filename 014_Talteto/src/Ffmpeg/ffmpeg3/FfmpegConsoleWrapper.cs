@@ -56,10 +56,11 @@ namespace Talteto.Ffmpeg.ffmpeg3
                     CreateNoWindow = true
                 };
 
-                process.StartInfo.WorkingDirectory = workingDirectory;
+                processStartInfo.WorkingDirectory = workingDirectory;
                 process.StartInfo = processStartInfo;
                 _log?.Debug("Working Directory: " + process.StartInfo.WorkingDirectory);
 
+                var isReading = false;
                 try
                 {
                     // Handlers are attached before Start so no early line is missed. A null line
@@ -88,9 +89,12 @@ namespace Talteto.Ffmpeg.ffmpeg3
                         }
                     };
                     process.Start();
-                    process.PriorityClass = ProcessPriorityClass.BelowNormal;
+                    // Reading begins before the priority is set: a process that has already
+                    // exited makes that setter throw, and its streams must still reach their end.
                     process.BeginOutputReadLine();
                     process.BeginErrorReadLine();
+                    isReading = true;
+                    process.PriorityClass = ProcessPriorityClass.BelowNormal;
                     // Polls every 100 ms, so a cancellation is noticed within about that delay
                     // while ffmpeg runs.
                     while (!process.WaitForExit(100))
@@ -124,6 +128,12 @@ namespace Talteto.Ffmpeg.ffmpeg3
                 catch (Exception ex)
                 {
                     _log?.Error("Error while converting with ffmpeg. Commandline: " + additionalArguments, ex);
+                    if (!isReading)
+                    {
+                        // ffmpeg did not start, so no stream will end and release the waits below.
+                        outputWaitHandle.Set();
+                        errorWaitHandle.Set();
+                    }
                     return false;
                 }
                 finally

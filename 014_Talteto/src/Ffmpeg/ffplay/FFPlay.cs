@@ -66,7 +66,7 @@ namespace Talteto.Ffmpeg.ffplay
 
                 _ffmpeg.Exited += Ffmpeg_Exited;
                 _ffmpeg.EnableRaisingEvents = true;
-                _ffmpeg.StartInfo.WorkingDirectory = workingDirectory;
+                processStartInfo.WorkingDirectory = workingDirectory;
                 _ffmpeg.StartInfo = processStartInfo;
                 _log?.Debug("Working Directory: " + _ffmpeg.StartInfo.WorkingDirectory);
 
@@ -117,13 +117,18 @@ namespace Talteto.Ffmpeg.ffplay
                 catch (Exception ex)
                 {
                     _log?.Error("Error while playing with ffmpeg. Commandline: " + additionalArguments, ex);
+                    // ffmpeg did not start, so neither stream is read and nothing else releases
+                    // the waits below.
+                    outputWaitHandle.Set();
+                    errorWaitHandle.Set();
                 }
                 finally
                 {
                     // Waits for both streams to finish so no stream handler runs after Play
-                    // returns.
+                    // returns. The process is disposed next, so Stop leaves it alone from here.
                     outputWaitHandle.WaitOne();
                     errorWaitHandle.WaitOne();
+                    _ffmpeg = null;
                 }
             }
         }

@@ -17,16 +17,16 @@ namespace Talteto.Gui.Converters
             double maximum = (double)values[1];
             double value = (double)values[2];
 
-            // A zero value or a zero range returns 0, which avoids dividing by zero.
+            // A zero value or a zero range shows "0 %", which avoids dividing by zero.
             if (value == 0)
-                return 0;
+                return "0 %";
 
             if (maximum == minimum)
-                return 0;
+                return "0 %";
 
-            // Value over the range span, rounded up: min 0, max 200, value 51 gives 25.5, shown as
-            // "26 %".
-            double percentage = (value / (maximum - minimum)) * 100;
+            // Value above the minimum over the range span, rounded up: min 0, max 200, value 51
+            // gives 25.5, shown as "26 %".
+            double percentage = ((value - minimum) / (maximum - minimum)) * 100;
             return $"{Math.Ceiling(percentage):0} %";
         }
 

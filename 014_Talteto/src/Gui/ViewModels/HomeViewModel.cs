@@ -298,7 +298,7 @@ namespace Talteto.Gui.ViewModels
         private void CancelWaitingForTarget(object obj)
         {
             TaltetoDisconnect(null);
-            SelectedView = nameof(ViewNames.Connection);
+            SelectedView = nameof(ViewNames.ConnectionView);
         }
 
         private void WaitingForTarget(object obj)

@@ -192,10 +192,12 @@ namespace Talteto.Gui.ViewModels
 
         private void RecordingState(object obj)
         {
-            // The message must carry a boxed bool; unboxing null or any other type throws. An
-            // unchanged state returns early so the setter does not broadcast it again.
+            // The message must carry a boxed bool; unboxing null or any other type throws. The
+            // state was changed elsewhere, so it is mirrored without the setter, which would
+            // broadcast it back as a switch.
             if (IsRecording == (bool)obj) return;
-            IsRecording = (bool)obj;
+            _isRecording = (bool)obj;
+            InvokePropertyChanged("IsRecording");
         }
 
         private void AlbumLoaded(object obj)
@@ -221,6 +223,9 @@ namespace Talteto.Gui.ViewModels
                 // The cache file name goes only into the user token. DownloadDataAsync keeps the
                 // bytes in memory and does not write this file.
                 _albumURL = Path.Combine(_settings.CachePath, PathHelper.GetTaltetoRandomFileName());
+                // A cancelled client stays busy until its completion has run, so each download gets a new client.
+                _webClient = new WebClient();
+                _webClient.DownloadDataCompleted += DownloadDataCompleted;
                 _webClient.DownloadDataAsync(uri, _albumURL);
             }
         }

@@ -290,7 +290,7 @@ namespace Talteto.Gui.ViewModels
             get { return NamingSchemeFactory.NamingSchemes; }
             set
             {
-                NamingSchemes = value;
+                NamingSchemeFactory.NamingSchemes = value;
                 InvokePropertyChanged(nameof(NamingSchemes));
             }
         }

@@ -275,13 +275,13 @@ namespace Talteto.Gui.ViewModels
 
                 JObject jsonData = eventData.Data;
 
-                string url = (string)jsonData["url"];
+                Uri uri = new Uri((string)jsonData["url"]);
 
                 Application.Current.Dispatcher.BeginInvoke(new Action(() => {
                     // Guid.Empty is used because this notification is never looked up again.
                     _notificationStack?.AddNotification(new Notification(Guid.Empty)
                     {
-                        Content = new ManualUpdateNotification(new Uri(url)),
+                        Content = new ManualUpdateNotification(uri),
                         Title = "Update"
                     });
                 }));
@@ -359,8 +359,8 @@ namespace Talteto.Gui.ViewModels
 
         private void SetAlbumAsBackground(Uri albumUri, string albumUrl)
         {
-            // WebClient allows only one operation at a time, so any running download is cancelled
-            // before a new one starts or the rotating pictures return.
+            // Any running download is cancelled before a new one starts or the rotating pictures
+            // return, so its cover cannot replace them.
             _webClient.CancelAsync();
             // With no album URI or cache path, rotating pictures are shown instead. The flag is
             // cleared so the timer keeps changing them.
@@ -370,7 +370,12 @@ namespace Talteto.Gui.ViewModels
                 _songHasAlbumImage = false;
             }
             else
+            {
+                // A cancelled client stays busy until its completion has run, so each download gets a new client.
+                _webClient = new WebClient();
+                _webClient.DownloadDataCompleted += DownloadDataCompleted;
                 _webClient.DownloadDataAsync(albumUri, albumUrl);
+            }
         }
 
         private BitmapImage ToImage(byte[] array)

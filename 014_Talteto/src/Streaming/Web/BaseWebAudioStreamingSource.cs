@@ -87,6 +87,8 @@ namespace Talteto.Streaming.Web
             _log = log;
             IsAudioSourceReady = false;
             _cachePath = cachePath;
+            // Disconnect leaves the last payload null; a new connection starts as the constructor does.
+            _oldRawJsonData = "";
             _taltetoHttpServer?.Stop();
             _recorder = recorder;
             // SendResponse handles every request, and its return value is the response text.

@@ -32,10 +32,12 @@ namespace Talteto.ViewModels.Base
         }
 
         /// <summary>
-        /// Registers the custom listeners of the inheriting class.
+        /// Registers the custom listeners of the inheriting class, and its Shutdown for the
+        /// application's shutdown.
         /// </summary>
         public virtual void Subscribe()
         {
+            _mediator?.Register(MediatorToken.ApplicationShutdown, OnApplicationShutdown);
             try
             {
                 RegisterCustomListeners();

@@ -56,10 +56,11 @@ namespace Talteto.Views.Home
 
         /// <summary>
         /// A new HomeViewModel is built on every Loaded, using the converter named by the current
-        /// settings.
+        /// settings; the one it replaces is disposed.
         /// </summary>
         private void HomeView_OnLoaded(object sender, RoutedEventArgs e)
         {
+            _homeViewModel?.Dispose();
             _appInformation = AbstractApplication.AppInformation;
             ISongConverter currentSongConverter = SongConverterFactory.GetSongConverterBy(App.TaltetoSettings.CurrentConverterPlugin, App.TaltetoSettings.ConverterPluginsSettings, AbstractApplication.Language);
             // _recordAds mirrors the TipScreen feature flag.

@@ -35,7 +35,7 @@ namespace Talteto.Commons.Controls.FloatingNotification
         /// </summary>
         public void MakeNotPermanent(Guid id) {
             try {
-                this.Notifications.First(p => p.UniqueId == id).MakeNotPermanent();
+                this.Notifications.Concat(this.buffer).First(p => p.UniqueId == id).MakeNotPermanent();
             } catch {
             }
         }
@@ -70,7 +70,8 @@ namespace Talteto.Commons.Controls.FloatingNotification
         public void RemoveNotification(Model.Notification notification) {
             if (this.Notifications.Contains(notification))
                 this.Notifications.Remove(notification);
-            if (this.buffer.Count > 0) {
+            if (this.buffer.Count > 0 && this.Notifications.Count < MAX_NOTIFICATIONS) {
+
                 this.buffer[0].Showing();
                 this.Notifications.Add(this.buffer[0]);
                 this.buffer.RemoveAt(0);

@@ -30,11 +30,12 @@ namespace Talteto.Commons.Controls.FloatingNotification {
         }
 
         /// <summary>
-        /// The catch absorbs the throw from First when no shown notice has this id.
+        /// The catch absorbs the throw from First when no shown or buffered notice has this id.
+
         /// </summary>
         public void MakeNotPermanent(Guid id) {
             try {
-                this.Notifications.First(p => p.UniqueId == id).MakeNotPermanent();
+                this.Notifications.Concat(this.buffer).First(p => p.UniqueId == id).MakeNotPermanent();
             } catch {
             }
         }
@@ -69,7 +70,8 @@ namespace Talteto.Commons.Controls.FloatingNotification {
         public void RemoveNotification(Model.Notification notification) {
             if (this.Notifications.Contains(notification))
                 this.Notifications.Remove(notification);
-            if (this.buffer.Count > 0) {
+            if (this.buffer.Count > 0 && this.Notifications.Count < MAX_NOTIFICATIONS) {
+
                 this.buffer[0].Showing();
                 this.Notifications.Add(this.buffer[0]);
                 this.buffer.RemoveAt(0);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using Talteto.Converter.Commons.Delegates;
 using Talteto.Converter.Commons.Models;
@@ -39,9 +40,10 @@ namespace Talteto.Converter.Commons.Interfaces
         bool CanConvert(Song song);
         bool CanConvert(string filePath);
         /// <summary>
-        /// id is a Guid, the same type the failed event reports alongside the song.
+        /// id is a Guid, the same type the failed event reports alongside the song. The task ends
+        /// with the conversion and carries the exceptions for a missing song or quality.
         /// </summary>
-        void Convert(Song song, string targetFolder, string temporaryFolder, Guid id, string playlistName);
+        Task Convert(Song song, string targetFolder, string temporaryFolder, Guid id, string playlistName);
         Song GetSongInstanceFrom(string filePath);
         /// <summary>
         /// RefreshSettings takes settings as a string. GetSerializedSettings returns them as event

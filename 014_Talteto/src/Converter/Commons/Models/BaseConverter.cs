@@ -381,9 +381,10 @@ namespace Talteto.Converter.Commons.Models
 
         /// <summary>
         /// Steps run in a fixed order: read the duration, convert to a temp file, delete the
-        /// source, tag the temp file, then move it to a unique name in the target folder.
+        /// source, tag the temp file, then move it to a unique name in the target folder. When the
+        /// encoder fails, the source stays and OnSongConversionFailed is raised instead.
         /// </summary>
-        public virtual async void Convert(Song song, string targetFolder, string temporaryFolder, Guid id, string playlistName)
+        public virtual async Task Convert(Song song, string targetFolder, string temporaryFolder, Guid id, string playlistName)
         {
             const int PROCESS_STARTUP_TIMEOUT = 2000;
             const int PROCESS_RETRY_TIMEOUT = 1000;
@@ -434,9 +435,7 @@ namespace Talteto.Converter.Commons.Models
             targetFolder = new ZlpDirectoryInfo(playlistFolder).FullName;
             #endregion Create Playlist Folder
 
-            // "{0}" is placed into the combined path first and then filled with the generated file
-            // name.
-            string targetFile = string.Format(ZlpPathHelper.Combine(targetFolder, "{0}" + _defaultExtension), _taltetoFileNaming.GenerateFileName(CurrentNamingScheme, song));
+            string targetFile = ZlpPathHelper.Combine(targetFolder, _taltetoFileNaming.GenerateFileName(CurrentNamingScheme, song) + _defaultExtension);
             string params_ffmpeg = CreateFfmpegCommandline(song, tmpTarget);
             _log?.Info("ffmpeg commandline: " + params_ffmpeg);
             FfmpegConsoleWrapper ffmpeg = new FfmpegConsoleWrapper(_log);
@@ -455,7 +454,11 @@ namespace Talteto.Converter.Commons.Models
             // not called here.
             OnSongConversionStarted(sci);
 
-            ffmpeg.Call(params_ffmpeg, temporaryFolder);
+            if (!ffmpeg.Call(params_ffmpeg, temporaryFolder))
+            {
+                OnSongConversionFailed(id, song, new InvalidOperationException("ffmpeg could not convert the song: " + params_ffmpeg));
+                return;
+            }
 
             #region Delete original file
             try

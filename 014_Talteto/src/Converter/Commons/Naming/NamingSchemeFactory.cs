@@ -74,8 +74,9 @@ namespace Talteto.Converter.Commons.Naming
         {
 
             //// Init File naming descriptions
+            // The list is refilled in place, so whoever already holds it sees the new schemes.
             _namingScheme?.Clear();
-            _namingScheme = new ObservableCollection<NamingScheme>();
+            _namingScheme = _namingScheme ?? new ObservableCollection<NamingScheme>();
 
             _namingScheme.Add(new NamingScheme(1, AbstractApplication.Language.GetTranslation("Talteto.Converter.Naming.ArtistTitle"),
                 new List<NamingFeaturesFlags>() { NamingFeaturesFlags.Artist, NamingFeaturesFlags.Title }));
@@ -110,7 +111,7 @@ namespace Talteto.Converter.Commons.Naming
         }
 
         /// <summary>
-        /// Rebuilds the list without condition, picking up descriptions in the current language.
+        /// Refills the list without condition, picking up descriptions in the current language.
         /// </summary>
         public static void Refresh()
         {

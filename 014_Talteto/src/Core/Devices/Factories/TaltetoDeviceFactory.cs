@@ -23,8 +23,10 @@ namespace Talteto.Core.Devices.Factories
             var deviceEnumerator = new MMDeviceEnumerator();
             var devices = deviceEnumerator.EnumAudioEndpoints(DataFlow.Render, DeviceState.Active);
 
-
-            return deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+            // The Talteto device, found as IsDriverAvailable finds it; the default endpoint only
+            // when it is missing.
+            return devices.FirstOrDefault(p => p.FriendlyName.Contains("Obrotia Talteto Audio Device"))
+                ?? deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
         }
     }
 }

@@ -97,12 +97,12 @@ namespace Talteto.Core.Library.Repositories
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. OnDataSourceUpdated has no default handler, so it needs a
-        /// subscriber before the timer can fire.
+        /// Runs on a thread-pool thread. OnDataSourceUpdated has no default handler, so it is
+        /// raised only when somebody subscribed.
         /// </summary>
         private void OnDataSourceUpdatedTimerCallback(object state)
         {
-            OnDataSourceUpdated();
+            OnDataSourceUpdated?.Invoke();
         }
 
         /// <summary>
@@ -134,6 +134,15 @@ namespace Talteto.Core.Library.Repositories
         /// </summary>
         public void Dispose()
         {
+            // The Disposed handler is detached first, so disposing does not arm the timer, which
+            // is stopped for good right after.
+            if (_fileSystemWatcher != null)
+            {
+                _fileSystemWatcher.Disposed -= FileSystemWatcher_Disposed;
+                _fileSystemWatcher.Dispose();
+            }
+
+            _dataSourceUpdateTriggerTimer.Dispose();
         }
 
         /// <summary>
@@ -222,6 +231,9 @@ namespace Talteto.Core.Library.Repositories
                 {
                     var song = GetSongFromFilePath(s);
                     OnUpdateProgress(counter, unknownSongsFiles.Count, song);
+                    // A file still locked, or one that no converter reads, gives a song without
+                    // path: it is not stored, and the next pass tries the file again.
+                    if (string.IsNullOrEmpty(song.FilePath)) continue;
                     _storageService.Insert("Songs", song);
                     _songs.Add(song);
                 }
@@ -454,8 +466,9 @@ namespace Talteto.Core.Library.Repositories
         }
 
         /// <summary>
-        /// Deletes the database file and gets a storage instance at the same path again. A failed
-        /// delete is only logged, and the old file is then opened again.
+        /// Deletes the database file and gets a storage instance at the same path again, with the
+        /// meta information, so that the next fetch stores every song anew. A failed delete is only
+        /// logged, and the old file is then opened again.
         /// </summary>
         public void ClearCache()
         {
@@ -471,7 +484,8 @@ namespace Talteto.Core.Library.Repositories
 
             _storageService = StorageServiceFactory.GetStorageServiceInstance(Source,
                 _currentStorageEngineVersion, _resetStorage);
-
+            _metaInformation = _storageService.GetMetaInformation(_metaInformation);
+            _songs = null;
         }
     }
 }

@@ -182,10 +182,15 @@ namespace Talteto.Core.Normalization.EbuR128
 
             var ffmpeg = new FfmpegConsoleWrapper(_log);
             var ffmpegProbe = new FFprobeConsoleWrapper(_log);
-            var ebuR128Parameters = new EbuR128Parameters();
+            var ebuR128Parameters = new EbuR128Parameters
+            {
+                IntegratedLoudnessTarget = _integratedLoudnessTarget,
+                LoudnessRangeTarget = _loudnessRangeTarget,
+                MaximumTruePeak = _maximumTruePeak
+            };
             var ebuR128MeasuredParameters = new EbuR128MeasuredParameters();
             // Raised only after the argument checks pass. The finished event at the end is raised
-            // whether or not the file was replaced.
+            // whether or not the file was replaced, unless replacing it failed.
             OnSongNormalizationStarted(_songConversionItem);
 
             #region Get infos of wave input file
@@ -281,9 +286,10 @@ namespace Talteto.Core.Normalization.EbuR128
             }
             catch (Exception ex)
             {
-                // The failure is only logged and not rethrown, so the finished event below is
-                // still raised.
+                // A failed replace raises the failed event instead of the finished one.
                 _log?.Error("Could not replace the original file with the normalized one.", ex);
+                OnSongNormalizationFailed(_songId, _song, ex);
+                return;
             }
 
             #endregion
@@ -343,8 +349,8 @@ namespace Talteto.Core.Normalization.EbuR128
         {
             var result = new EbuR128MeasuredParameters();
             var sbJson = string.Join(Environment.NewLine, measuredJsonData.ToArray());
-            // Missing fields throw inside the try below and are logged. The result is still
-            // returned, never null, with whatever was assigned before the failure.
+            // Missing fields throw inside the try below, are logged and rethrown, so no default
+            // value reaches the second pass.
             dynamic dynamicData = JsonConvert.DeserializeObject(sbJson);
 
             try
@@ -358,6 +364,7 @@ namespace Talteto.Core.Normalization.EbuR128
             catch (Exception ex)
             {
                 _log?.Error($"Unexpected measured data result!", ex);
+                throw;
             }
 
             return result;
