@@ -66,6 +66,7 @@ namespace Talteto.Converter.Ffmpeg
                 process.StartInfo = processStartInfo;
                 _log.Debug("Working Directory: " + process.StartInfo.WorkingDirectory);
 
+                var isReading = false;
                 try
                 {
                     // handlers which are fired when new data is available from the event
@@ -98,14 +99,17 @@ namespace Talteto.Converter.Ffmpeg
                     // Handlers are attached before Start so no early line is missed.
                     process.Start();
 
-                    //Set the process priority to below normal
-                    process.PriorityClass = ProcessPriorityClass.BelowNormal;
-
+                    // Reading begins before the priority is set: a process that has already
+                    // exited makes that setter throw, and its streams must still reach their end.
                     //read the data from the event
                     process.BeginOutputReadLine();
                     // Both streams must be read asynchronously; if one pipe fills while unread,
                     // ffmpeg blocks and WaitForExit only ends at the timeout.
                     process.BeginErrorReadLine();
+                    isReading = true;
+
+                    //Set the process priority to below normal
+                    process.PriorityClass = ProcessPriorityClass.BelowNormal;
 
                     // The timeout is in milliseconds: 6,000,000 ms is 100 minutes. On timeout the
                     // process is left running and nothing is killed.
@@ -123,11 +127,15 @@ namespace Talteto.Converter.Ffmpeg
                     // Exceptions are logged, not rethrown, so callers cannot tell a failed start
                     // from a successful run.
                     _log?.Error("Error while converting with ffmpeg. Commandline: " + additionalArguments, ex);
+                    if (!isReading)
+                    {
+                        // ffmpeg did not start, so no stream will end and release the waits below.
+                        outputWaitHandle.Set();
+                        errorWaitHandle.Set();
+                    }
                 }
                 finally
                 {
-                    // If Start failed the handles are never set, so each wait lasts the full
-                    // timeout, up to 200 minutes in total.
                     outputWaitHandle.WaitOne(timeout);
                     errorWaitHandle.WaitOne(timeout);
                 }

@@ -101,6 +101,7 @@ namespace Talteto.Core.Recording
 
         // Background Worker
         private BackgroundWorker _isAudioSourceReadyWorker;
+        private bool _restartAudioSourceReadyWorker;
         private WaveFormat _waveFormat;
         private RecordingMode _recordingMode;
         private bool disposedValue = false;
@@ -149,7 +150,7 @@ namespace Talteto.Core.Recording
 
         private void OnSongStoppedLocal(Song song)
         {
-            _log.Info($"Song stopped: {song}");
+            _log?.Info($"Song stopped: {song}");
             // The writer is closed under the same lock the capture callback holds, so no block is
             // written into a disposed writer.
             lock (locky)
@@ -184,7 +185,7 @@ namespace Talteto.Core.Recording
 
         private void OnSongStartedLocal(Song song)
         {
-            _log.Info($"Song started: {song}");
+            _log?.Info($"Song started: {song}");
             lock (locky)
             {
                 // OpenOrCreate does not truncate, so an existing longer file at this path keeps
@@ -199,7 +200,7 @@ namespace Talteto.Core.Recording
         {
             if (_currentAudioStreamingSource == null)
             {
-                _log.Error($"_currentAudioStreamingSource was null while checking for being ready.");
+                _log?.Error($"_currentAudioStreamingSource was null while checking for being ready.");
                 throw new ArgumentNullException($"_currentAudioStreamingSource");
             }
             _log?.Debug($"Waiting for AudioSource to become ready.");
@@ -234,6 +235,12 @@ namespace Talteto.Core.Recording
                 OnAudioSourceIsReady();
                 _log?.Debug($"AudioSource signals being ready.");
             }
+            // A wait cancelled by PrepareForConnection starts again here, once the worker is free.
+            if (_restartAudioSourceReadyWorker)
+            {
+                _restartAudioSourceReadyWorker = false;
+                _isAudioSourceReadyWorker.RunWorkerAsync();
+            }
         }
 
         private void OnAudioStreamingSourceDisconnected(StreamIsDisconnectedEventArgs e)
@@ -255,28 +262,28 @@ namespace Talteto.Core.Recording
                 switch (Bass.LastError)
                 {
                     case Errors.Unknown:
-                        _log.Error("An unkown error occured while initializing the WASAPI device.");
+                        _log?.Error("An unkown error occured while initializing the WASAPI device.");
                         break;
                     case Errors.Init:
-                        _log.Error("Init failed while initializing WASAPI.");
+                        _log?.Error("Init failed while initializing WASAPI.");
                         break;
                     case Errors.Driver:
-                        _log.Error("The driver wasn't valid when initializing the WASAPI device.");
+                        _log?.Error("The driver wasn't valid when initializing the WASAPI device.");
                         break;
                     case Errors.SampleFormat:
-                        _log.Error("The sample format was invalid while initializing the WASAPI device.");
+                        _log?.Error("The sample format was invalid while initializing the WASAPI device.");
                         break;
                     case Errors.SampleRate:
-                        _log.Error("The sample rate is invalid.");
+                        _log?.Error("The sample rate is invalid.");
                         break;
                     default:
-                        _log.Error($"An unknown error occured while trying to init WASAPI. Error: {Bass.LastError}");
+                        _log?.Error($"An unknown error occured while trying to init WASAPI. Error: {Bass.LastError}");
                         break;
                 }
             }
             else if (!BassWasapi.GetInfo(out WasapiInfo info))
             {
-                _log.Error($"Unable to retrieve info from the WASAPI device. Error: {Bass.LastError}");
+                _log?.Error($"Unable to retrieve info from the WASAPI device. Error: {Bass.LastError}");
             }
             else
             {
@@ -323,12 +330,13 @@ namespace Talteto.Core.Recording
             _currentAudioStreamingSource.Init(_log, _recordAds, _cachePath);
             _log?.Debug($"Starting _isAudioSourceReadyWorker");
             // If a previous readiness wait is still running it is cancelled first, because
-            // RunWorkerAsync on a busy worker throws.
+            // RunWorkerAsync on a busy worker throws. The worker is free again only after its
+            // completed handler has run, which may be queued to this very thread, so instead of
+            // waiting here that handler starts the new wait.
             if (_isAudioSourceReadyWorker.IsBusy)
             {
+                _restartAudioSourceReadyWorker = true;
                 _isAudioSourceReadyWorker.CancelAsync();
-                while (_isAudioSourceReadyWorker.CancellationPending) ;
-                _isAudioSourceReadyWorker.RunWorkerAsync();
             }
             else
             {

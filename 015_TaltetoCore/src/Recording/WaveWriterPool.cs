@@ -28,7 +28,11 @@ namespace Talteto.Core.Recording
 
 		public void Add(Guid songId, WaveWriter waveWriter)
 		{
-			this._waveWriterPool.Add(songId, waveWriter);
+			// The capture thread enumerates the pool under this lock, so changes take it too.
+			lock (_lockingObject)
+			{
+				this._waveWriterPool.Add(songId, waveWriter);
+			}
 		}
 
 		public void Remove(Guid songId)
@@ -40,8 +44,12 @@ namespace Talteto.Core.Recording
 
 			try
 			{
-				var waveWriter = this._waveWriterPool[songId];
-				this._waveWriterPool.Remove(songId);
+				WaveWriter waveWriter;
+				lock (_lockingObject)
+				{
+					waveWriter = this._waveWriterPool[songId];
+					this._waveWriterPool.Remove(songId);
+				}
 				waveWriter.Dispose();
 
 				// Waits up to 20 × 100 ms, about two seconds, for the writer to report disposed.

@@ -36,10 +36,10 @@ namespace Talteto.Core.Storage.Factories
 
         public static void ResetStorageServiceInstance(string path)
         {
-            if (!StorageServices.ContainsKey(path))
+            if (StorageServices.ContainsKey(path))
             {
                 StorageServices[path].Dispose();
-                StorageServices[path] = null;
+                StorageServices.Remove(path);
             }
         }
         #endregion

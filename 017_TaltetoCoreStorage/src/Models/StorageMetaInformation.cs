@@ -8,9 +8,10 @@ namespace Talteto.Core.Storage.Models
     public class StorageMetaInformation
     {
         /// <summary>
-        /// MajorVersion is both the primary key and auto-incremented, so it identifies the row.
+        /// MajorVersion is the primary key, so it identifies the row. It is not auto-incremented,
+        /// so the version given on insert is the one stored.
         /// </summary>
-        [PrimaryKey][AutoIncrement]
+        [PrimaryKey]
         public long MajorVersion { get; set; }
         public long MinorVersion { get; set; }
         public string CurrentVersionString { get; set; }

@@ -4,6 +4,7 @@ using Talteto.Core.Storage.Models;
 using Talteto.Core.Storage.Services.SQLite;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 
 namespace Talteto.Core.Storage.Services
@@ -12,7 +13,7 @@ namespace Talteto.Core.Storage.Services
     /// Storage service over one SQLite file; only listing, inserting, deleting by key, clearing and
     /// reading version data do work here.
     /// </summary>
-    public class SQLiteStorageService : IStorageService, IDisposable
+    public class SQLiteStorageService : Interfaces.IStorageService, IDisposable
     {
         #region Private Members
 
@@ -108,14 +109,16 @@ namespace Talteto.Core.Storage.Services
 
         public void Dispose()
         {
-            throw new NotImplementedException();
+            _liteDatabase?.Dispose();
         }
 
         public bool DropCollection(string name)
         {
-            // The name must be a type name that Type.GetType can resolve. Any nonzero count of
+            // The name is a type name that Type.GetType can resolve or the name of a table this
+            // database maps, for example "Song"; an unknown name gives false. Any nonzero count of
             // deleted rows gives true.
-            return Convert.ToBoolean(_liteDatabase.DeleteAll(Type.GetType(name)));
+            var type = Type.GetType(name) ?? _liteDatabase.TableMappings.FirstOrDefault(m => m.TableName == name)?.MappedType;
+            return type != null && Convert.ToBoolean(_liteDatabase.DeleteAll(type));
         }
 
         public bool DropCollection<T>() where T : class, new()

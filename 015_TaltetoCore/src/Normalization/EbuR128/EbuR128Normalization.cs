@@ -172,7 +172,12 @@ namespace Talteto.Core.Normalization.EbuR128
 
             var ffmpegConsole = new FfmpegConsoleWrapper(_log);
             var ffprobeConsole = new FFprobeConsoleWrapper(_log);
-            var ffMpegParameters = new EbuR128Parameters();
+            var ffMpegParameters = new EbuR128Parameters
+            {
+                IntegratedLoudnessTarget = _integratedLoudnessTarget,
+                LoudnessRangeTarget = _loudnessRangeTarget,
+                MaximumTruePeak = _maximumTruePeak
+            };
             var measuredParameters = new EbuR128MeasuredParameters();
 
             // Raised before any probing, so listeners see a start even if a later step fails.
@@ -203,7 +208,8 @@ namespace Talteto.Core.Normalization.EbuR128
             ffmpegConsole.Call(GetMeasuringCommandLine(_songConversionItem.Song, ffMpegParameters));
             ffmpegConsole.OnErrorDataReceived -= FfmpegConsoleWrapper_OnProgressDataReceived;
             // Measured values must be complete before the second pass, because they are written
-            // into its command line.
+            // into its command line. A missing or incomplete summary throws here, before the
+            // second pass, and the caller reports the failure.
             measuredParameters = ConvertJsonToMeasuredParameters(_measuredJsonData);
 
             // Third must be the normalization process itself. Processes the song over to aimed normalized wave file format.
@@ -217,6 +223,9 @@ namespace Talteto.Core.Normalization.EbuR128
             // Replace.
             try
             {
+                // A failed second pass writes no normalized file, and the original then stays.
+                if (!File.Exists(Path.ChangeExtension(song.FilePath, "normalized" + Path.GetExtension(song.FilePath))))
+                    throw new FileNotFoundException("The normalized file was not written.");
                 // Delete and move the normalized song to the original song path with the original suffix.
                 File.Delete(song.FilePath);
                 // ChangeExtension keeps the original extension behind the suffix. For example,
@@ -227,8 +236,10 @@ namespace Talteto.Core.Normalization.EbuR128
             }
             catch (Exception ex)
             {
-                // A failed replace is only logged. The finished event below is still raised.
+                // A failed replace raises the failed event instead of the finished one.
                 _log.Error("Could not replace the original file with the normalized one.", ex);
+                OnSongNormalizationFailed(_songId, _song, ex);
+                return;
             }
             OnSongNormalizationFinished(_songConversionItem);
         }
@@ -268,7 +279,7 @@ namespace Talteto.Core.Normalization.EbuR128
             dynamic jsonMeasuredData = JsonConvert.DeserializeObject(rawMeasuredData);
             try
             {
-                // A missing key is logged, and the remaining properties keep their defaults.
+                // A missing key is logged and rethrown, so no default value reaches the second pass.
                 result.IntegratedLoudnessTarget = jsonMeasuredData.input_i;
                 result.TruePeak = jsonMeasuredData.input_tp;
                 result.LoudnessRange = jsonMeasuredData.input_lra;
@@ -278,6 +289,7 @@ namespace Talteto.Core.Normalization.EbuR128
             catch (Exception ex)
             {
                 _log.Error("Unexpected measured data result!", ex);
+                throw;
             }
             return result;
         }

@@ -27,13 +27,16 @@ namespace Talteto.Core.Storage.Services.SQLite
 
         internal StorageMetaInformation GetMetaInformation(StorageMetaInformation defaultValue)
         {
-            // Inserts the given default only when the table holds no row at all.
-            if (Table<StorageMetaInformation>().FirstOrDefault() == null)
+            // Inserts the given default only when the table holds no row at all; otherwise the
+            // stored row is returned.
+            var item = Table<StorageMetaInformation>().FirstOrDefault();
+            if (item == null)
             {
                 Insert(defaultValue, typeof(StorageMetaInformation));
+                item = defaultValue;
             }
 
-            return defaultValue;
+            return item;
         }
 
         internal List<T> GetAllItems<T>(string collectionName) where T : class, new()

@@ -103,23 +103,30 @@ namespace Talteto.Ffmpeg.ffmpeg3
                         // Connected fires as soon as the process has started, before any output is
                         // read.
                         Connected();
-                        // There is no cancellation check, so the loop ends only when the reader or
-                        // a subscriber throws.
-                        while (true)
+                        // There is no cancellation check, so the loop ends when ffmpeg closes its
+                        // output (ReadBytes then returns an empty chunk) or the reader or a
+                        // subscriber throws.
+                        byte[] chunk;
+                        while ((chunk = ffmpegReader.ReadBytes(4096)).Length > 0)
                         {
-                            OnOutputDataReceived(ffmpegReader.ReadBytes(4096));
+                            OnOutputDataReceived(chunk);
                         }
                     }
                     catch (Exception e)
                     {
                         _log?.Error($"Error while sending data with ffmpeg. Commandline: {additionalArguments}", e);
                     }
+                    outputWaitHandle.Set();
 
                     return;
                 }
                 catch (Exception ex)
                 {
                     _log?.Error($"Error while converting with ffmpeg. Commandline: {additionalArguments}", ex);
+                    // ffmpeg did not start, so neither stream is read and nothing else releases
+                    // the waits below.
+                    outputWaitHandle.Set();
+                    errorWaitHandle.Set();
                     return;
                 }
                 finally

@@ -64,6 +64,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
 
                 _log.Debug($"Working Directory: {process.StartInfo.WorkingDirectory}");
 
+                var isReading = false;
                 try
                 {
                     process.OutputDataReceived += (sender, e) =>
@@ -93,12 +94,15 @@ namespace Talteto.Ffmpeg.ffmpeg3
 
                     process.Start();
 
+                    // Reading begins before the priority is set: a process that has already
+                    // exited makes that setter throw, and its streams must still reach their end.
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
+                    isReading = true;
+
                     // The priority can only be set once the process is running. A failure here is
                     // caught below.
                     process.PriorityClass = ProcessPriorityClass.BelowNormal;
-
-                    process.BeginOutputReadLine();
-                    process.BeginErrorReadLine();
 
                     // On timeout only a log line is written and the process is left running.
                     if (!process.WaitForExit(timeout))
@@ -113,6 +117,12 @@ namespace Talteto.Ffmpeg.ffmpeg3
                 catch (Exception ex)
                 {
                     _log?.Error($"Error while working with ffprobe. Commandline: {additionalArguments}", ex);
+                    if (!isReading)
+                    {
+                        // ffprobe did not start, so no stream will end and release the waits below.
+                        outputWaitHandle.Set();
+                        errorWaitHandle.Set();
+                    }
                 }
                 finally
                 {

@@ -64,6 +64,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
 
                 _log.Debug($"Working Directory: {process.StartInfo.WorkingDirectory}");
 
+                var isReading = false;
                 try
                 {
                     // This handler is needed even though the content is ignored, because its
@@ -91,11 +92,14 @@ namespace Talteto.Ffmpeg.ffmpeg3
 
                     process.Start();
 
-                    // The priority can only be set after Start, since it needs a running process.
-                    process.PriorityClass = ProcessPriorityClass.BelowNormal;
-
+                    // Reading begins before the priority is set: a process that has already
+                    // exited makes that setter throw, and its streams must still reach their end.
                     process.BeginOutputReadLine();
                     process.BeginErrorReadLine();
+                    isReading = true;
+
+                    // The priority can only be set after Start, since it needs a running process.
+                    process.PriorityClass = ProcessPriorityClass.BelowNormal;
 
                     // On timeout only a log line is written and ffmpeg keeps running.
                     if (!process.WaitForExit(timeout))
@@ -110,6 +114,12 @@ namespace Talteto.Ffmpeg.ffmpeg3
                 catch (Exception ex)
                 {
                     _log?.Error($"Error while converting with ffmpeg. Commandline: {additionalArguments}", ex);
+                    if (!isReading)
+                    {
+                        // ffmpeg did not start, so no stream will end and release the waits below.
+                        outputWaitHandle.Set();
+                        errorWaitHandle.Set();
+                    }
                 }
                 finally
                 {

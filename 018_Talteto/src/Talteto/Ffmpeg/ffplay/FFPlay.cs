@@ -35,7 +35,7 @@ namespace Talteto.Ffmpeg.ffplay
         }
         /// <summary>
         /// Blocks the calling thread, reading standard output in chunks of up to 4096 bytes until
-        /// Stop cancels the token or a read or subscriber throws.
+        /// the output ends, Stop cancels the token or a read or subscriber throws.
         /// </summary>
         public void Play(string uri, string additionalArguments, string workingDirectory = "")
         {
@@ -113,29 +113,39 @@ namespace Talteto.Ffmpeg.ffplay
 
                             try
                             {
-                                // At end of stream ReadBytes returns an empty array, so
-                                // subscribers may receive zero-length chunks until cancellation.
+                                // At end of stream ReadBytes returns an empty array, which ends
+                                // the loop as well as a cancellation does.
                                 while (!_cancellationToken.IsCancellationRequested)
                                 {
-                                    OnOutputDataReceived(ffmpegReader.ReadBytes(4096));
+                                    var buffer = ffmpegReader.ReadBytes(4096);
+                                    if (buffer.Length == 0)
+                                        break;
+                                    OnOutputDataReceived(buffer);
                                 }
                             }
                             catch (Exception e)
                             {
                                 _log?.Error($"Error while sending data with ffmpeg. Commandline: {additionalArguments}", e);
                             }
+                            outputWaitHandle.Set();
 
                             return;
                         }
                         catch (Exception ex)
                         {
                             _log?.Error($"Error while converting with ffmpeg. Commandline: {additionalArguments}", ex);
+                            // ffmpeg did not start, so neither stream is read and nothing else
+                            // releases the waits below.
+                            outputWaitHandle.Set();
+                            errorWaitHandle.Set();
                             return;
                         }
                         finally
                         {
+                            // The process is disposed next, so Stop leaves it alone from here.
                             outputWaitHandle.WaitOne();
                             errorWaitHandle.WaitOne();
+                            ffmpeg = null;
                         }
                     }
                 }
