@@ -130,8 +130,11 @@ namespace Talteto.Radio.Gui.Controls
             }
 
             // Cancelling first makes an earlier download finish as Cancelled, so its image cannot
-            // overwrite the newer logo.
+            // overwrite the newer logo. A WebClient takes no new request while that one is still
+            // finishing, so the new download gets its own client.
             _webClient.CancelAsync();
+            _webClient = new WebClient();
+            _webClient.DownloadDataCompleted += DownloadDataCompleted;
             var _tempFilePath = Path.Combine(Path.GetTempPath(), PathHelper.GetTaltetoRandomFileName());
             _webClient.DownloadDataAsync(_logo, _tempFilePath);
        
@@ -316,7 +319,7 @@ namespace Talteto.Radio.Gui.Controls
                 return;
             }
 
-            if (_noOfErrorsOnScreen > 0)
+            if (HasErrors)
             {
                 return;
             }

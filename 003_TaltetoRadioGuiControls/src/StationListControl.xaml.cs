@@ -311,20 +311,14 @@ namespace Talteto.Radio.Gui.Controls
         }
 
         /// <summary>
-        /// A view is built only when a non-null, non-empty collection is assigned. Later adds to an
-        /// already-assigned collection never create one, because this runs only when Stations is
-        /// replaced.
+        /// A view is built whenever a non-null collection is assigned, even an empty one, so items
+        /// added to it later are sorted and filtered by that view.
         /// </summary>
         private void InitViewSource(ObservableCollection<StationViewModel> stations)
         {
             lock (locky)
             {
                 if (stations == null)
-                {
-                    return;
-                }
-
-                if (stations.Count == 0)
                 {
                     return;
                 }
@@ -400,8 +394,8 @@ namespace Talteto.Radio.Gui.Controls
             InitializeComponent();
 
             CustomStationDetailVisibility = Visibility.Collapsed;
-            // This fires StationsChangedCallback, but because the collection is empty no view is
-            // built yet.
+            // This fires StationsChangedCallback, which builds the view for the still empty
+            // collection.
             Stations = new ObservableCollection<StationViewModel>();
 
             (Content as FrameworkElement).DataContext = this;

@@ -20,8 +20,8 @@ namespace Talteto.Core.Library
         private string _libraryDirectory;
 
         /// <summary>
-        /// Set only by CollectAllSongs; while true, RefreshAsync and LoadSongsAsync return without
-        /// doing anything.
+        /// Set by LoadSongsAsync before it starts the worker task and by CollectAllSongs; while
+        /// true, RefreshAsync and LoadSongsAsync return without doing anything.
         /// </summary>
         private bool _isSynching;
 
@@ -124,6 +124,10 @@ namespace Talteto.Core.Library
             _libraryDirectory = libraryDirectory;
 
             Songs.Clear();
+
+            // Set here, not only in the worker, so a second call made before the worker starts
+            // is turned away too.
+            _isSynching = true;
 
             Task.Factory.StartNew(() =>
             {

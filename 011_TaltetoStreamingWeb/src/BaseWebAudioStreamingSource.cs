@@ -108,6 +108,7 @@ namespace Talteto.Streaming.Web
             IsTaltetoReady = false;
             _currentTaltetoBrowserData = new TaltetoBrowserData();
             _oldTaltetoBrowserData = new TaltetoBrowserData();
+            _oldRawJsonData = "";
 
             _logger = log;
             _isAudioSourceReady = false;

@@ -29,8 +29,8 @@ namespace Talteto.Radio.Commons.Models
             if (castedObj == null) return false;
             // Name matches when both are blank (null, empty or whitespace) or both are exactly
             // equal; ImageUrl follows the same rule.
-            var n = string.IsNullOrWhiteSpace(castedObj.Name) == string.IsNullOrWhiteSpace(Name);
-            var i = string.IsNullOrWhiteSpace(castedObj.ImageUrl) == string.IsNullOrWhiteSpace(ImageUrl);
+            var n = string.IsNullOrWhiteSpace(castedObj.Name) && string.IsNullOrWhiteSpace(Name);
+            var i = string.IsNullOrWhiteSpace(castedObj.ImageUrl) && string.IsNullOrWhiteSpace(ImageUrl);
             if (!n)
             {
                 n = Name == castedObj.Name;
@@ -45,8 +45,8 @@ namespace Talteto.Radio.Commons.Models
         public bool Equals(Genre genre)
         {
             if (genre == null) return false;
-            var n = string.IsNullOrWhiteSpace(genre.Name) == string.IsNullOrWhiteSpace(Name);
-            var i = string.IsNullOrWhiteSpace(genre.ImageUrl) == string.IsNullOrWhiteSpace(ImageUrl);
+            var n = string.IsNullOrWhiteSpace(genre.Name) && string.IsNullOrWhiteSpace(Name);
+            var i = string.IsNullOrWhiteSpace(genre.ImageUrl) && string.IsNullOrWhiteSpace(ImageUrl);
             if (!n)
             {
                 n = Name == genre.Name;

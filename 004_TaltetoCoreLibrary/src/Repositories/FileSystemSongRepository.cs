@@ -243,11 +243,14 @@ namespace Talteto.Core.Library.Repositories
         }
 
         /// <summary>
-        /// Replaces the watched folder, but Close clears the open flag and nothing here sets it
-        /// again, so reads throw until Open is called. Nothing happens if Open was never called.
+        /// Replaces the watched folder and leaves the repository open on it. A missing folder
+        /// throws before anything changes; otherwise nothing happens if Open was never called.
         /// </summary>
         public void Update(string source)
         {
+            if (!System.IO.Directory.Exists(source))
+                throw new DirectoryNotFoundException(String.Format("The directory \"{0}\" doesn't exist.", source));
+
             Close();
 
             if (_fileSystemWatcher != null)
@@ -275,6 +278,8 @@ namespace Talteto.Core.Library.Repositories
                 _fileSystemWatcher.Error += _fileSystemWatcher_Error;
                 _fileSystemWatcher.Renamed += _fileSystemWatcher_Renamed;
                 _fileSystemWatcher.EnableRaisingEvents = true;
+
+                _isOpen = true;
             }
         }
 
@@ -303,7 +308,8 @@ namespace Talteto.Core.Library.Repositories
         }
 
         /// <summary>
-        /// Disposal of the watcher is reported as a data-source update as well.
+        /// Disposal of the watcher is reported as a data-source update as well, except from
+        /// Dispose, which detaches this handler first.
         /// </summary>
         private void _fileSystemWatcher_Disposed(object sender, EventArgs e)
         {
@@ -330,6 +336,14 @@ namespace Talteto.Core.Library.Repositories
         public void Dispose()
         {
             Close();
+
+            // The Disposed handler is detached first, so disposing is not reported as a
+            // data-source update.
+            if (_fileSystemWatcher != null)
+            {
+                _fileSystemWatcher.Disposed -= _fileSystemWatcher_Disposed;
+                _fileSystemWatcher.Dispose();
+            }
         }
     }
 }

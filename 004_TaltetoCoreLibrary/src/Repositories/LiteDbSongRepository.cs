@@ -93,6 +93,15 @@ namespace Talteto.Core.Library.Repositories
 
         public void Dispose()
         {
+            // The Disposed handler is detached first, so disposing does not arm the timer, which
+            // is stopped for good right after.
+            if (_fileSystemWatcher != null)
+            {
+                _fileSystemWatcher.Disposed -= _fileSystemWatcher_Disposed;
+                _fileSystemWatcher.Dispose();
+            }
+
+            _dataSourceUpdateTriggerTimer.Dispose();
         }
 
         /// <summary>
@@ -196,6 +205,9 @@ namespace Talteto.Core.Library.Repositories
 
                     OnUpdateProgress(counter, filesInFolder.Count, song);
 
+                    // A file still locked, or one that no converter reads, gives a song without
+                    // path: it is not stored, and the next pass tries the file again.
+                    if (string.IsNullOrEmpty(song.FilePath)) continue;
                     _storageService.Insert("Songs", song);
                     _songs.Add(song);
                 }
@@ -240,8 +252,7 @@ namespace Talteto.Core.Library.Repositories
                     try
                     {
                         // Polls every 250 ms and gives up after 11 waits, about 2.75 s. A file
-                        // that stays locked yields an empty Song, which is still inserted by the
-                        // caller.
+                        // that stays locked yields an empty Song, which the caller skips.
                         while (FileHelper.WhoIsLocking(filePath).Any() && cancelledLoading == false)
                         {
                             counter++;
@@ -433,7 +444,8 @@ namespace Talteto.Core.Library.Repositories
         }
 
         /// <summary>
-        /// Deletion errors are logged, and the storage instance is recreated either way.
+        /// Deletion errors are logged, and the storage instance is recreated either way, with the
+        /// meta information, so that the next fetch stores every song anew.
         /// </summary>
         public void ClearCache()
         {
@@ -449,6 +461,8 @@ namespace Talteto.Core.Library.Repositories
             }
 
             _storageService = StorageServiceFactory.GetStorageServiceInstance(_source, _currentStorageEngineVersion, _resetStorage);
+            _metaInformation = _storageService.GetMetaInformation(_metaInformation);
+            _songs = null;
         }
 
         #endregion Private Methods

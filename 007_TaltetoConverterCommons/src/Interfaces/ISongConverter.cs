@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using AbLog.Commons.Interfaces;
 using Talteto.Converter.Commons.Delegates;
@@ -104,9 +105,10 @@ namespace Talteto.Converter.Commons.Interfaces
         
         /// <summary>
         /// Writes the converted file into targetFolder, using temporaryFolder for intermediate
-        /// files; id ties the raised events to this call.
+        /// files; id ties the raised events to this call. The task ends with the conversion and
+        /// carries the exceptions for a missing song or quality.
         /// </summary>
-        void Convert(Song song, string targetFolder, string temporaryFolder, Guid id,  string playlistName);
+        Task Convert(Song song, string targetFolder, string temporaryFolder, Guid id,  string playlistName);
 
         /// <summary>
         /// Builds a Song from an existing file so it can be handled like a recorded one.

@@ -313,7 +313,7 @@ namespace Talteto.Converter.Commons.Models
         /// <param name="id"></param>
         /// <exception cref="ArgumentNullException"></exception>
         /// <exception cref="FileNotFoundException"></exception>
-        public virtual async void Convert(Song song, string targetFolder, string temporaryFolder, Guid id, string playlistName)
+        public virtual async Task Convert(Song song, string targetFolder, string temporaryFolder, Guid id, string playlistName)
         {
             // Cleared before the checks, so a rejected call leaves no earlier song as current for
             // the progress handlers.
@@ -365,6 +365,13 @@ namespace Talteto.Converter.Commons.Models
 
             OnSongConversionStarted(conversionItem);
             var ffmpegResult = ff.Call(command, temporaryFolder);
+
+            // When ffmpeg fails, the source is kept and the failure is reported instead.
+            if (!ffmpegResult)
+            {
+                OnSongConversionFailed(id, song, new InvalidOperationException("ffmpeg could not convert the song: " + command));
+                return;
+            }
 
             await Task.Delay(2000);
 

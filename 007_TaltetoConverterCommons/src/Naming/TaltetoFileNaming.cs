@@ -75,8 +75,7 @@ namespace Talteto.Converter.Commons.Naming
                             pieces.Add(_unknownAlbum);
                         }
                         break;
-                    case NamingFeaturesFlags.Year:
-                    // Year adds nothing to the name.
+                    // Any other value adds nothing to the name.
                     default:
                         break;
 

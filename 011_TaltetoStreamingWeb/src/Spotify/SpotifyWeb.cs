@@ -163,6 +163,7 @@ namespace Talteto.Streaming.Web.Spotify
 
             _currentTaltetoBrowserData = new TaltetoBrowserData();
             _oldTaltetoBrowserData = new TaltetoBrowserData();
+            _oldRawJsonData = "";
 
             _logger = log;
             _isAudioSourceReady = false;

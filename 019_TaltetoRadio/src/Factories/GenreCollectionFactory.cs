@@ -55,6 +55,10 @@ namespace Talteto.Radio.Factories
                     // throwing, so callers must check for null.
                     jsonResult = await InternetHelper.GetRequest("https://api.vendor.example/index.php", parameters, 15000);
 
+                    // A failed request gives null and nothing is written to the cache.
+                    if (jsonResult == null)
+                        return null;
+
                     try
                     {
                         cache.Write(jsonResult);
@@ -111,6 +115,10 @@ namespace Talteto.Radio.Factories
                 try
                 {
                     jsonResult = await InternetHelper.GetRequest("http://127.0.0.1:10022/genre_list.json", null, 15000);
+
+                    // A failed request gives null and nothing is written to the cache.
+                    if (jsonResult == null)
+                        return null;
 
                     try
                     {

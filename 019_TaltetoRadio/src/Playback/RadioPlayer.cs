@@ -105,6 +105,9 @@ namespace Talteto.Radio.Playback
         }
         public void Play()
         {
+            // A playback still running from an earlier Play is stopped first, so only one decoder
+            // writes into the buffer and the output can be initialized again.
+            Stop();
             Connecting(_station);
             ffplay = new FFPlay(null);
             ffplay.OnOutputDataReceived += new Action<byte[]>(Ffplay_OnOutputDataReceived1);
@@ -119,9 +122,11 @@ namespace Talteto.Radio.Playback
             // or Stop.
             _tokenSource2 = new CancellationTokenSource();
             _cancellationToken = _tokenSource2.Token;
+            // The loop keeps its own token, so the fresh one of a later Play cannot keep it alive.
+            var cancellationToken = _cancellationToken;
             Task.Run(() =>
             {
-                while (!_cancellationToken.IsCancellationRequested)
+                while (!cancellationToken.IsCancellationRequested)
                 {
                     Song song = new Song();
 

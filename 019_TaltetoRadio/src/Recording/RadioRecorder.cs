@@ -77,7 +77,7 @@ namespace Talteto.Radio.Recording
 
         public void Stop()
         {
-            if (!_waveWriter.IsDisposed && !_waveWriter.IsDisposing)
+            if (_waveWriter != null && !_waveWriter.IsDisposed && !_waveWriter.IsDisposing)
             {
                 _waveWriter?.Dispose();
             }
