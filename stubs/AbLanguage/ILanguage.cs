@@ -20,7 +20,7 @@ namespace AbLanguage.Interface
 
 namespace AbLanguage.Interfaces
 {
-    /// <summary>The same interface under the namespace 014:Views/LibraryView.xaml.cs imports.</summary>
+    /// <summary>The same interface under the namespace Talteto/src/Views/LibraryView.xaml.cs imports.</summary>
     public interface ILanguage : AbLanguage.Interface.ILanguage
     {
     }
