@@ -301,7 +301,7 @@ namespace Talteto.Core.Normalization.EbuR128
                 FfmpegLineTypes lineType = _ffmpegOutputParser.GetLineType(e.Data);
                 switch (lineType)
                 {
-                    case FfmpegLineTypes.DurationData:
+                    case FfmpegLineTypes.Duration:
                         TimeSpan duration = _ffmpegOutputParser.GetDurationFrom(e.Data);
                         // A zero duration is ignored, so a later zero line cannot overwrite a
                         // duration already read.
@@ -332,12 +332,12 @@ namespace Talteto.Core.Normalization.EbuR128
                 FfmpegLineTypes lineType = _ffmpegOutputParser.GetLineType(e.Data);
                 switch (lineType)
                 {
-                    case FfmpegLineTypes.ProgressLine:
-                    case FfmpegLineTypes.ProgressLineWithValues:
+                    case FfmpegLineTypes.Progress:
+                    case FfmpegLineTypes.Finish:
                         progressInformation = _ffmpegOutputParser.GetProgressInformation(e.Data, lineType);
                         break;
 
-                    case FfmpegLineTypes.LoudnessMeasurementSummaryHeader:
+                    case FfmpegLineTypes.ParsedLoudnorm:
                         _receivingMeasuringData = true;
                         break;
 
