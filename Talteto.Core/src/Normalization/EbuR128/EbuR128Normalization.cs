@@ -141,7 +141,7 @@ namespace Talteto.Core.Normalization.EbuR128
         /// <summary>
         /// Starts normalization.
         /// </summary>
-        public void Normalize(Song song, Guid id, double integratedLoudnessTarget = (double)-24.0, double loudnessRangeTarget = (double)7.0, double maximumTruePeak = (double)-2.0)
+        public void Normalize(Song song, Guid id, double integratedLoudnessTarget = -24.0, double loudnessRangeTarget = 7.0, double maximumTruePeak = -2.0)
         {
             // Check the song class.
             if (song == null) throw new ArgumentNullException("song");
