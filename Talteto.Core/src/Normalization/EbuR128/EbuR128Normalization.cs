@@ -378,7 +378,7 @@ namespace Talteto.Core.Normalization.EbuR128
                     _log?.Error($"Position: {progressInformation.Position.Ticks}, Duration: {_songDurationTicks}, Song: {_song.ToString()}", ex);
                 }
 
-                SongNormalizationProgressArgs e2 = new SongNormalizationProgressArgs()
+                SongNormalizationProgressArgs progressArgs = new SongNormalizationProgressArgs()
                 {
                     Id = _songId,
                     Maximum = 100,
@@ -387,7 +387,7 @@ namespace Talteto.Core.Normalization.EbuR128
                     Song = _song
                 };
 
-                OnSongNormalizationProgress(e2);
+                OnSongNormalizationProgress(progressArgs);
             }
         }
 
