@@ -249,16 +249,16 @@ namespace Talteto.Core.Normalization.EbuR128
             var result = new WaveInputParameters();
             // Lines are rejoined into one string because the JSON arrives one output line at a
             // time.
-            string rawMeasuredData = string.Join(Environment.NewLine, formatInformation.ToArray());
-            dynamic jsonMeasuredData = JsonConvert.DeserializeObject(rawMeasuredData);
+            string rawFormatInformation = string.Join(Environment.NewLine, formatInformation.ToArray());
+            dynamic jsonFormatInformation = JsonConvert.DeserializeObject(rawFormatInformation);
 
             try
             {
                 // Only the first stream is read. A missing or unexpected field is logged, and the
                 // partly filled result is returned rather than thrown.
-                result.Channels = jsonMeasuredData.streams[0].channels;
-                result.CodecName = jsonMeasuredData.streams[0].codec_name;
-                result.Frequency = jsonMeasuredData.streams[0].sample_rate;
+                result.Channels = jsonFormatInformation.streams[0].channels;
+                result.CodecName = jsonFormatInformation.streams[0].codec_name;
+                result.Frequency = jsonFormatInformation.streams[0].sample_rate;
             }
             catch (Exception ex)
             {
