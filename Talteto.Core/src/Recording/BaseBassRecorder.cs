@@ -169,7 +169,7 @@ namespace Talteto.Core.Recording
                         !string.IsNullOrWhiteSpace(song.Artist) ||
                         !string.IsNullOrWhiteSpace(song.Album) ||
                         !string.IsNullOrWhiteSpace(song.Title)
-                        ) && song.SongType != SongTypes.Advertisement)
+                        ) && song.SongType != SongTypes.Advertisment)
                     {
                         _log?.Debug($"Will convert last song. Song: {song.ToString()}");
                         OnConvertSong(new ConvertSongArguments()
