@@ -29,34 +29,34 @@ namespace Talteto.Radio.Commons.Models
             if (castedObj == null) return false;
             // Name matches when both are blank (null, empty or whitespace) or both are exactly
             // equal; ImageUrl follows the same rule.
-            var n = string.IsNullOrWhiteSpace(castedObj.Name) && string.IsNullOrWhiteSpace(Name);
-            var i = string.IsNullOrWhiteSpace(castedObj.ImageUrl) && string.IsNullOrWhiteSpace(ImageUrl);
-            if (!n)
+            var nameMatches = string.IsNullOrWhiteSpace(castedObj.Name) && string.IsNullOrWhiteSpace(Name);
+            var imageUrlMatches = string.IsNullOrWhiteSpace(castedObj.ImageUrl) && string.IsNullOrWhiteSpace(ImageUrl);
+            if (!nameMatches)
             {
-                n = Name == castedObj.Name;
+                nameMatches = Name == castedObj.Name;
             }
-            if (!i)
+            if (!imageUrlMatches)
             {
-                i = ImageUrl == castedObj.ImageUrl;
+                imageUrlMatches = ImageUrl == castedObj.ImageUrl;
             }
 
-            return Id == castedObj.Id && n && i;
+            return Id == castedObj.Id && nameMatches && imageUrlMatches;
         }
         public bool Equals(Genre genre)
         {
             if (genre == null) return false;
-            var n = string.IsNullOrWhiteSpace(genre.Name) && string.IsNullOrWhiteSpace(Name);
-            var i = string.IsNullOrWhiteSpace(genre.ImageUrl) && string.IsNullOrWhiteSpace(ImageUrl);
-            if (!n)
+            var nameMatches = string.IsNullOrWhiteSpace(genre.Name) && string.IsNullOrWhiteSpace(Name);
+            var imageUrlMatches = string.IsNullOrWhiteSpace(genre.ImageUrl) && string.IsNullOrWhiteSpace(ImageUrl);
+            if (!nameMatches)
             {
-                n = Name == genre.Name;
+                nameMatches = Name == genre.Name;
             }
-            if (!i)
+            if (!imageUrlMatches)
             {
-                i = ImageUrl == genre.ImageUrl;
+                imageUrlMatches = ImageUrl == genre.ImageUrl;
             }
 
-            return Id == genre.Id && n && i;
+            return Id == genre.Id && nameMatches && imageUrlMatches;
         }
 
         /// <summary>
