@@ -28,10 +28,10 @@ namespace Talteto.Radio.Commons.Models
             if (Stations == null) return string.Empty;
             if (Stations.Count <= 0) return string.Empty;
             // With duplicate ids the first match in list order wins.
-            var s = Stations.Where(p => p.Id == id).FirstOrDefault();
-            if (s == null) return string.Empty;
-            var t = s.CurrentTitle;
-            return !string.IsNullOrWhiteSpace(t) ? t : string.Empty;
+            var station = Stations.Where(p => p.Id == id).FirstOrDefault();
+            if (station == null) return string.Empty;
+            var title = station.CurrentTitle;
+            return !string.IsNullOrWhiteSpace(title) ? title : string.Empty;
         }
     }
 }
