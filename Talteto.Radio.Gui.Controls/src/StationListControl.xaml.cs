@@ -231,9 +231,9 @@ namespace Talteto.Radio.Gui.Controls
             if (!(d is StationListControl sl))
                 return;
 
-            var countryCode = e.NewValue as StationCountry;
+            var stationCountry = e.NewValue as StationCountry;
 
-            sl.InternalStationCountry = countryCode;
+            sl.InternalStationCountry = stationCountry;
 
             sl.RefreshView();
         }
@@ -407,33 +407,33 @@ namespace Talteto.Radio.Gui.Controls
             {
                 try
                 {
-                    var v = obj as StationViewModel;
+                    var stationViewModel = obj as StationViewModel;
 
-                    if (v == null)
+                    if (stationViewModel == null)
                         return false;
 
                     // A non-blank search text overrides every other filter. Only a
                     // case-insensitive name match counts, and country, favourites and genre are
                     // ignored.
                     if (!string.IsNullOrWhiteSpace(InternalSearchText))
-                        return v.Name.ToLower().Contains(InternalSearchText.ToLower());
+                        return stationViewModel.Name.ToLower().Contains(InternalSearchText.ToLower());
 
                     // The country filter applies only when both the selected code and the
                     // station's code are non-blank, so stations without a country code always
                     // pass. Codes are compared case-insensitively. This reads the StationCountry
                     // property directly, not InternalStationCountry.
                     if (StationCountry != null && !string.IsNullOrWhiteSpace(StationCountry.CountryCode) &&
-                        !string.IsNullOrWhiteSpace(v.CountryCode))
+                        !string.IsNullOrWhiteSpace(stationViewModel.CountryCode))
                         if (!string.IsNullOrWhiteSpace(StationCountry.CountryCode) &&
-                            !v.CountryCode.ToLowerInvariant().Equals(StationCountry.CountryCode.ToLowerInvariant()))
+                            !stationViewModel.CountryCode.ToLowerInvariant().Equals(StationCountry.CountryCode.ToLowerInvariant()))
                             return false;
 
                     if (InternalShowFavouritesOnly)
-                        if (!v.IsFavourite)
+                        if (!stationViewModel.IsFavourite)
                             return false;
 
                     // A null current genre shows all genres.
-                    return InternalCurrentGenre == null || v.Genre.Id == InternalCurrentGenre.Id;
+                    return InternalCurrentGenre == null || stationViewModel.Genre.Id == InternalCurrentGenre.Id;
                 }
                 catch
                 {
@@ -500,9 +500,9 @@ namespace Talteto.Radio.Gui.Controls
         /// <summary>
         /// Passes a station's save request on to subscribers of OnSaveRequested.
         /// </summary>
-        private void StationDetailControl_OnStationSaveRequested(Station obj)
+        private void StationDetailControl_OnStationSaveRequested(Station station)
         {
-            OnSaveRequested.Invoke(obj);
+            OnSaveRequested.Invoke(station);
         }
     }
 }
