@@ -102,8 +102,8 @@ namespace Talteto.Radio.Gui.Controls
         /// </summary>
         private static void CustomLogoUriChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var s = d as StationDetailControl;
-            if (s == null)
+            var control = d as StationDetailControl;
+            if (control == null)
             {
                 return;
             }
@@ -112,19 +112,19 @@ namespace Talteto.Radio.Gui.Controls
             {
                 return;
             }
-            s.FetchLogoBitmap(e.NewValue as Uri);
+            control.FetchLogoBitmap(e.NewValue as Uri);
         }
 
-        private void FetchLogoBitmap(Uri _logo)
+        private void FetchLogoBitmap(Uri logo)
         {
-            if (_logo == null)
+            if (logo == null)
             {
                 return;
             }
             // Pack URIs point at application resources and load directly without a download.
-            if (_logo.Scheme == "pack")
+            if (logo.Scheme == "pack")
             {
-                LogoBitmap = new BitmapImage(_logo);
+                LogoBitmap = new BitmapImage(logo);
                
                 return;
             }
@@ -135,8 +135,8 @@ namespace Talteto.Radio.Gui.Controls
             _webClient.CancelAsync();
             _webClient = new WebClient();
             _webClient.DownloadDataCompleted += DownloadDataCompleted;
-            var _tempFilePath = Path.Combine(Path.GetTempPath(), PathHelper.GetTaltetoRandomFileName());
-            _webClient.DownloadDataAsync(_logo, _tempFilePath);
+            var tempFilePath = Path.Combine(Path.GetTempPath(), PathHelper.GetTaltetoRandomFileName());
+            _webClient.DownloadDataAsync(logo, tempFilePath);
        
            
         }
@@ -351,11 +351,11 @@ namespace Talteto.Radio.Gui.Controls
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        private void OnPropertyErrorsChanged(string p)
+        private void OnPropertyErrorsChanged(string propertyName)
         {
             if (ErrorsChanged != null)
             {
-                this.ErrorsChanged.Invoke(this, new DataErrorsChangedEventArgs(p));
+                this.ErrorsChanged.Invoke(this, new DataErrorsChangedEventArgs(propertyName));
             }
         }
 
