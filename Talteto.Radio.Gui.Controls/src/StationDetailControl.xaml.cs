@@ -224,8 +224,7 @@ namespace Talteto.Radio.Gui.Controls
         {
             List<string> errorsList;
 
-            bool result = _propErrors.TryGetValue("StationName", out errorsList);
-            if (!result)
+            if (!_propErrors.TryGetValue("StationName", out errorsList))
             {
                 errorsList = new List<string>();
             }
@@ -257,8 +256,7 @@ namespace Talteto.Radio.Gui.Controls
 
             List<string> errorsList;
 
-            bool result = _propErrors.TryGetValue("StationUri", out errorsList);
-            if (!result)
+            if (!_propErrors.TryGetValue("StationUri", out errorsList))
             {
                 errorsList = new List<string>();
             }
