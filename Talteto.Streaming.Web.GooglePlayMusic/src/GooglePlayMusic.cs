@@ -22,7 +22,7 @@ namespace Talteto.Streaming.Web.GooglePlayMusic
     {
         #region Fields
 
-        private static object somePrivateStaticObject = new object();
+        private static object _lock = new object();
         private string _name;
         private string _description;
         private WebServer _taltetoHttpServer;
@@ -160,7 +160,7 @@ namespace Talteto.Streaming.Web.GooglePlayMusic
                         // The lock is static, so posts are handled one at a time even across
                         // instances; the duplicate check, the stored payloads and the song state
                         // must not interleave.
-                        lock (somePrivateStaticObject)
+                        lock (_lock)
                         {
                             _rawJsonData = reader.ReadToEnd();
 
