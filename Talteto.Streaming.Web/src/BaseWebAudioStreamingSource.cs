@@ -32,7 +32,7 @@ namespace Talteto.Streaming.Web
         private IAbLog _logger;
         private string _rawJsonData;
         private string _oldRawJsonData;
-        private static object somePrivateStaticObject = new object();
+        private static object _lock = new object();
         private Process _browserProcess;
         private string _usedBrowser;
         private Song _lastSong;
@@ -140,7 +140,7 @@ namespace Talteto.Streaming.Web
                         // The lock object is static, so posts to every instance of every source
                         // are handled one at a time. Song state is never updated by two requests
                         // at once.
-                        lock (somePrivateStaticObject)
+                        lock (_lock)
                         {
 
                             _rawJsonData = reader.ReadToEnd();

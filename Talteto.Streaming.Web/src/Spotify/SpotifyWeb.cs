@@ -28,7 +28,7 @@ namespace Talteto.Streaming.Web.Spotify
         private string _name;
         private string _description;
         private volatile WebServer _taltetoHttpServer;
-        private static readonly object somePrivateStaticObject = new object();
+        private static readonly object _lock = new object();
         private TaltetoBrowserData _oldTaltetoBrowserData;
         private TaltetoBrowserData _currentTaltetoBrowserData;
 
@@ -192,7 +192,7 @@ namespace Talteto.Streaming.Web.Spotify
                     // The lock object is static, so posts to every instance are handled one at a
                     // time, and the comparison with the previous body and every state change
                     // happen inside it.
-                    lock (somePrivateStaticObject)
+                    lock (_lock)
                     {
                         _rawJsonData = reader.ReadToEnd();
 
