@@ -35,7 +35,7 @@ namespace Talteto.Radio.Playback
         private bool _dataProcessed;
         private StreamState _currentStreamState;
         private CancellationToken _cancellationToken;
-        private CancellationTokenSource _tokenSource2;
+        private CancellationTokenSource _tokenSource;
         private Station _station;
         public Station CurrentStation { get => _station; private set => _station = value; }
         public WaveFormat WaveFormat { get => _format; }
@@ -77,8 +77,8 @@ namespace Talteto.Radio.Playback
         public event Action<StreamState> StreamStateChanged = (e) => { };
         public RadioPlayer()
         {
-            _tokenSource2 = new CancellationTokenSource();
-            _cancellationToken = _tokenSource2.Token;
+            _tokenSource = new CancellationTokenSource();
+            _cancellationToken = _tokenSource.Token;
             _volume = 1.0f;
             _dataProcessed = true;
             _probe = new Ffmpeg.ffprobe.FFProbe(null);
@@ -94,7 +94,7 @@ namespace Talteto.Radio.Playback
         {
             // Cancelling first stops the probing loop of the previous station before the station
             // is replaced.
-            _tokenSource2.Cancel();
+            _tokenSource.Cancel();
             if (ffplay != null)
                 ffplay.Stop();
 
@@ -110,7 +110,7 @@ namespace Talteto.Radio.Playback
             Stop();
             Connecting(_station);
             ffplay = new FFPlay(null);
-            ffplay.OnOutputDataReceived += new Action<byte[]>(Ffplay_OnOutputDataReceived1);
+            ffplay.OnOutputDataReceived += new Action<byte[]>(Ffplay_OnOutputDataReceived);
             ffplay.Connected += new Action(Ffplay_Connected);
             ffplay.OnErrorDataReceived += new Action<String>(Ffplay_OnErrorDataReceived);
             ffplay.OnProcessExited += new Action(Ffplay_OnProcessExited);
@@ -120,8 +120,8 @@ namespace Talteto.Radio.Playback
             stream = new WriteableBufferingSource(_format, _format.BytesPerSecond * 15);
             // A fresh token source is needed because the old one may already be cancelled by Load
             // or Stop.
-            _tokenSource2 = new CancellationTokenSource();
-            _cancellationToken = _tokenSource2.Token;
+            _tokenSource = new CancellationTokenSource();
+            _cancellationToken = _tokenSource.Token;
             // The loop keeps its own token, so the fresh one of a later Play cannot keep it alive.
             var cancellationToken = _cancellationToken;
             Task.Run(() =>
@@ -145,14 +145,14 @@ namespace Talteto.Radio.Playback
                         Thread.Sleep(300);
                     }
                 }
-            }, _cancellationToken).ContinueWith((ex) => OnProbingFaulted(ex.Exception), TaskContinuationOptions.OnlyOnFaulted);
+            }, _cancellationToken).ContinueWith((task) => OnProbingFaulted(task.Exception), TaskContinuationOptions.OnlyOnFaulted);
 
             Task.Run(() =>
             {
                 // The decoder writes raw signed 16-bit little-endian PCM to stdout, which arrives
                 // through OnOutputDataReceived.
                 ffplay.Play(string.Empty, string.Format("-i {0} -c:a pcm_s16le -f s16le -ar 44100 -ac 2 pipe:1", _station.Streams[0].AbsoluteUri), "");
-            }).ContinueWith((ex) => OnPlayFaulted(ex.Exception), TaskContinuationOptions.OnlyOnFaulted);
+            }).ContinueWith((task) => OnPlayFaulted(task.Exception), TaskContinuationOptions.OnlyOnFaulted);
 
             // Output starts reading the buffer before any data may have arrived.
             _soundOut.Initialize(stream);
@@ -201,15 +201,15 @@ namespace Talteto.Radio.Playback
             Disconnected(CurrentStation);
         }
 
-        private void Ffplay_OnErrorDataReceived(String obj)
+        private void Ffplay_OnErrorDataReceived(String errorData)
         {
-            OnLogInformation(obj);
+            OnLogInformation(errorData);
         }
 
         public void Stop()
         {
-            if (_tokenSource2 != null)
-                _tokenSource2.Cancel();
+            if (_tokenSource != null)
+                _tokenSource.Cancel();
 
             if (ffplay != null)
                 ffplay.Stop();
@@ -226,10 +226,10 @@ namespace Talteto.Radio.Playback
             Connected(_station);
         }
 
-        private void Ffplay_OnOutputDataReceived1(byte[] obj)
+        private void Ffplay_OnOutputDataReceived(byte[] data)
         {
             // Empty chunks are ignored so they cannot flip the state to Running.
-            if (obj.Length == 0)
+            if (data.Length == 0)
                 return;
 
             // StreamStateChanged fires once per start, on the first non-empty chunk after a stop.
@@ -240,8 +240,8 @@ namespace Talteto.Radio.Playback
             }
 
             // Data goes to the playback buffer first, then to listeners such as the recorder.
-            stream.Write(obj, 0, obj.Length);
-            OnDataAvailable(obj, 0, obj.Length);
+            stream.Write(data, 0, data.Length);
+            OnDataAvailable(data, 0, data.Length);
         }
 
         private void Stream_ConnectionEstablished(object sender, CSCore.Codecs.ConnectionEstablishedEventArgs e)
