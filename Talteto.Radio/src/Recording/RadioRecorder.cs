@@ -85,8 +85,7 @@ namespace Talteto.Radio.Recording
             _isRecording = false;
 
             // Duration is reported as a TimeSpan built from the milliseconds counted in Write.
-            RecordingFinishedEventArgs args = new RecordingFinishedEventArgs(_currentStation, TimeSpan.FromMilliseconds(_recordingDuration), _currentSongPath);
-            OnRecordingFinished(args);
+            OnRecordingFinished(new RecordingFinishedEventArgs(_currentStation, TimeSpan.FromMilliseconds(_recordingDuration), _currentSongPath));
         }
 
         public void Write(byte[] data, int offset, int count)
