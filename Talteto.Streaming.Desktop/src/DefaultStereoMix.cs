@@ -111,14 +111,14 @@ namespace Talteto.Streaming.Desktop
                 return false;
             }
 
-            if (!(obj is IAudioStreamingSource p))
+            if (!(obj is IAudioStreamingSource audioStreamingSource))
             {
                 return false;
             }
 
             // Any IAudioStreamingSource with the same Id counts as equal, whatever its concrete
             // type.
-            return this.Id == p.Id;
+            return this.Id == audioStreamingSource.Id;
         }
 
         public void StopRecording()
