@@ -22,7 +22,7 @@ namespace Talteto.Converter.Flac
     {
         #region Member Variables
         private UserControl _gui;
-        private FlacSongConverterSettings _mp3SongConverterSettings;
+        private FlacSongConverterSettings _flacSongConverterSettings;
         #endregion
 
         #region Constructors
@@ -116,22 +116,22 @@ namespace Talteto.Converter.Flac
             // Empty settings fall back to index 2, which is level "3".
             if (string.IsNullOrWhiteSpace(settings))
             {
-                _mp3SongConverterSettings = new FlacSongConverterSettings();
+                _flacSongConverterSettings = new FlacSongConverterSettings();
                 CurrentSongConversionQuality = SongConversionQualityList[2];
             }
             else
             {
-                _mp3SongConverterSettings = SerializationHelper.XmlDeserializeFromString<FlacSongConverterSettings>(settings);
+                _flacSongConverterSettings = SerializationHelper.XmlDeserializeFromString<FlacSongConverterSettings>(settings);
 
                 // Contains uses SongConversionQuality equality, so a stored level missing from the
                 // list falls back to index 4, which is level "5".
-                if (!SongConversionQualityList.Contains(_mp3SongConverterSettings.SongConversionQuality))
+                if (!SongConversionQualityList.Contains(_flacSongConverterSettings.SongConversionQuality))
                 {
                     CurrentSongConversionQuality = SongConversionQualityList[4];
                 }
                 else
                 {
-                    CurrentSongConversionQuality = _mp3SongConverterSettings.SongConversionQuality;
+                    CurrentSongConversionQuality = _flacSongConverterSettings.SongConversionQuality;
                 }
             }
             // Raised in both branches so a bound selector shows the level set here.
@@ -156,13 +156,13 @@ namespace Talteto.Converter.Flac
             SaveSettingsEventArgs eventArgs = new SaveSettingsEventArgs();
             eventArgs.PluginId = Id;
             // Settings must be refreshed first, or the settings object is still null here.
-            _mp3SongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
+            _flacSongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
 
             // If serializing fails, the error is logged and the save request is still raised, with
             // no settings text.
             try
             {
-                eventArgs.Settings = SerializationHelper.XmlSerializeToString(_mp3SongConverterSettings);
+                eventArgs.Settings = SerializationHelper.XmlSerializeToString(_flacSongConverterSettings);
             }
             catch (Exception ex)
             {
@@ -178,11 +178,11 @@ namespace Talteto.Converter.Flac
             eventArgs.PluginId = Id;
             // Same copy of the current level as in SaveSettings, but the event args are returned
             // instead of raised.
-            _mp3SongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
+            _flacSongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
 
             try
             {
-                eventArgs.Settings = SerializationHelper.XmlSerializeToString(_mp3SongConverterSettings);
+                eventArgs.Settings = SerializationHelper.XmlSerializeToString(_flacSongConverterSettings);
             }
             catch (Exception ex)
             {

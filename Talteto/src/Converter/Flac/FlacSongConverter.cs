@@ -41,7 +41,7 @@ namespace Talteto.Converter.Flac
         #region private variables
 
         private UserControl _gui = null;
-        private FlacSongConverterSettings _mp3SongConverterSettings;
+        private FlacSongConverterSettings _flacSongConverterSettings;
 
         #endregion
 
@@ -106,18 +106,18 @@ namespace Talteto.Converter.Flac
             // which is compression level 3.
             if (string.IsNullOrWhiteSpace(settings))
             {
-                _mp3SongConverterSettings = new FlacSongConverterSettings();
+                _flacSongConverterSettings = new FlacSongConverterSettings();
                 CurrentSongConversionQuality = SongConversionQualityList[2];
             }
             else
             {
-                _mp3SongConverterSettings = SerializationHelper.XmlDeserializeFromString<FlacSongConverterSettings>(settings);
+                _flacSongConverterSettings = SerializationHelper.XmlDeserializeFromString<FlacSongConverterSettings>(settings);
                 // A stored preset that the list does not contain falls back to index 4, which is
                 // compression level 5.
-                if (!SongConversionQualityList.Contains(_mp3SongConverterSettings.SongConversionQuality))
+                if (!SongConversionQualityList.Contains(_flacSongConverterSettings.SongConversionQuality))
                     CurrentSongConversionQuality = SongConversionQualityList[4];
                 else
-                    CurrentSongConversionQuality = _mp3SongConverterSettings.SongConversionQuality;
+                    CurrentSongConversionQuality = _flacSongConverterSettings.SongConversionQuality;
             }
 
             RefreshConversionQuality();
@@ -165,13 +165,13 @@ namespace Talteto.Converter.Flac
             };
 
             // Copies the live selection into the settings object so the XML reflects it.
-            _mp3SongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
+            _flacSongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
 
             try
             {
                 // If serialization fails, the error is logged, args.Settings stays unset, and the
                 // save event is still raised.
-                args.Settings = SerializationHelper.XmlSerializeToString(_mp3SongConverterSettings);
+                args.Settings = SerializationHelper.XmlSerializeToString(_flacSongConverterSettings);
             }
             catch (Exception ex)
             {
@@ -189,11 +189,11 @@ namespace Talteto.Converter.Flac
             };
 
             // Same steps as SaveSettings, but the args are returned instead of raised as an event.
-            _mp3SongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
+            _flacSongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
 
             try
             {
-                args.Settings = SerializationHelper.XmlSerializeToString(_mp3SongConverterSettings);
+                args.Settings = SerializationHelper.XmlSerializeToString(_flacSongConverterSettings);
             }
             catch (Exception ex)
             {
