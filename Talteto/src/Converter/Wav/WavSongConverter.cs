@@ -44,7 +44,7 @@ namespace Talteto.Converter.Wav
         /// build a fresh control.
         /// </summary>
         private UserControl _gui = null;
-        private WavSongConverterSettings _mp3SongConverterSettings;
+        private WavSongConverterSettings _wavSongConverterSettings;
 
         #endregion
 
@@ -139,18 +139,18 @@ namespace Talteto.Converter.Wav
             // bit, 44100 Hz).
             if (string.IsNullOrWhiteSpace(settings))
             {
-                _mp3SongConverterSettings = new WavSongConverterSettings();
+                _wavSongConverterSettings = new WavSongConverterSettings();
                 CurrentSongConversionQuality = SongConversionQualityList[2];
             }
             else
             {
-                _mp3SongConverterSettings = SerializationHelper.XmlDeserializeFromString<WavSongConverterSettings>(settings);
+                _wavSongConverterSettings = SerializationHelper.XmlDeserializeFromString<WavSongConverterSettings>(settings);
                 // A stored preset that the list does not contain falls back to index 4 (32 bit,
                 // 44100 Hz).
-                if (!SongConversionQualityList.Contains(_mp3SongConverterSettings.SongConversionQuality))
+                if (!SongConversionQualityList.Contains(_wavSongConverterSettings.SongConversionQuality))
                     CurrentSongConversionQuality = SongConversionQualityList[4];
                 else
-                    CurrentSongConversionQuality = _mp3SongConverterSettings.SongConversionQuality;
+                    CurrentSongConversionQuality = _wavSongConverterSettings.SongConversionQuality;
             }
 
             // Runs only after CurrentSongConversionQuality has been set on either branch.
@@ -178,13 +178,13 @@ namespace Talteto.Converter.Wav
 
             // Copies the live selection into the settings object first, so the XML reflects the
             // current preset.
-            _mp3SongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
+            _wavSongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
 
             try
             {
                 // If serialization fails, the error is logged, args.Settings stays unset, and the
                 // save event is still raised.
-                args.Settings = SerializationHelper.XmlSerializeToString(_mp3SongConverterSettings);
+                args.Settings = SerializationHelper.XmlSerializeToString(_wavSongConverterSettings);
             }
             catch (Exception ex)
             {
@@ -203,11 +203,11 @@ namespace Talteto.Converter.Wav
 
             // Same steps as SaveSettings, but the args are returned to the caller instead of being
             // raised as an event.
-            _mp3SongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
+            _wavSongConverterSettings.SongConversionQuality = _currentSongConversionQuality;
 
             try
             {
-                args.Settings = SerializationHelper.XmlSerializeToString(_mp3SongConverterSettings);
+                args.Settings = SerializationHelper.XmlSerializeToString(_wavSongConverterSettings);
             }
             catch (Exception ex)
             {
