@@ -43,9 +43,9 @@ namespace Talteto.Converter.Commons.Naming
             string trackNumberStr = String.Empty;
             // Throws if NamingFeatures is null, as it is after the parameterless NamingScheme
             // constructor.
-            foreach (NamingFeaturesFlags file in namingScheme.NamingFeatures)
+            foreach (NamingFeaturesFlags namingFeature in namingScheme.NamingFeatures)
             {
-                switch (file)
+                switch (namingFeature)
                 {
                     case NamingFeaturesFlags.TrackNumber:
                         // Zero or negative track numbers are left out. Numbers are padded to three
