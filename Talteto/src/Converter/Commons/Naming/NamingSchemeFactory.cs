@@ -59,8 +59,7 @@ namespace Talteto.Converter.Commons.Naming
             if (!_isInitialized)
                 Init();
 
-            NamingScheme result = NamingSchemes.Where(p => p.Id == id).FirstOrDefault();
-            return result;
+            return NamingSchemes.Where(p => p.Id == id).FirstOrDefault();
         }
 
         #region private methods
