@@ -194,9 +194,9 @@ namespace Talteto.Converter.Flac
 
         protected override void TagMusicFile(Song song, Bitmap albumImage)
         {
-            IMusicFile mp3File = new FlacFile(song.FilePath);
+            IMusicFile musicFile = new FlacFile(song.FilePath);
             // The track number is cast to short, so larger values wrap.
-            mp3File.Save(song.Artist, song.Title, song.Album, "", (short)song.TrackNumber, null, albumImage, true, true, false);
+            musicFile.Save(song.Artist, song.Title, song.Album, "", (short)song.TrackNumber, null, albumImage, true, true, false);
         }
         #endregion Methods (Overrides)
     }
