@@ -404,9 +404,9 @@ namespace Talteto.Converter.Commons.Models
                 {
                     var uri = new Uri(song.LargeAlbumImageUri, UriKind.Absolute);
                     var tempCoverPath = System.IO.Path.Combine(temporaryFolder, PathHelper.GetTaltetoRandomFileName());
-                    var t = await _webClient.DownloadDataTaskAsync(uri);
+                    var data = await _webClient.DownloadDataTaskAsync(uri);
 
-                    bitmap = ImageHelper.ToImage(t, _log);
+                    bitmap = ImageHelper.ToImage(data, _log);
                 }
                 catch (Exception ex)
                 {
@@ -457,9 +457,9 @@ namespace Talteto.Converter.Commons.Models
         {
             try
             {
-                var t = _ffmpegProgress.GetLineType(e.Data);
+                var type = _ffmpegProgress.GetLineType(e.Data);
 
-                if (t == FfmpegLineTypes.Duration)
+                if (type == FfmpegLineTypes.Duration)
                 {
                     var timespan = _ffmpegProgress.GetDurationFrom(e.Data);
 
@@ -495,10 +495,10 @@ namespace Talteto.Converter.Commons.Models
         /// <param name="e"></param>
         protected virtual void OnErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            FfmpegProgressInfo foo = null;
+            FfmpegProgressInfo ffmpegProgressInfo = null;
             try
             {
-                foo = _ffmpegProgress.GetProgressInformation(e.Data, _ffmpegProgress.GetLineType(e.Data));
+                ffmpegProgressInfo = _ffmpegProgress.GetProgressInformation(e.Data, _ffmpegProgress.GetLineType(e.Data));
             }
             catch (FFmpegDurationUnavailableException ex)
             {
@@ -510,7 +510,7 @@ namespace Talteto.Converter.Commons.Models
             }
 
 
-            if (foo != null)
+            if (ffmpegProgressInfo != null)
             {
                 var pos = 0;
 
@@ -519,11 +519,11 @@ namespace Talteto.Converter.Commons.Models
                     // Example: 30 s into a 120 s song gives 25. While the duration is still zero
                     // the quotient is infinite or NaN, ToInt32 throws OverflowException, and 0 is
                     // reported.
-                    pos = System.Convert.ToInt32(Math.Round((double)foo.Position.Ticks / _songDurationTicks * 100));
+                    pos = System.Convert.ToInt32(Math.Round((double)ffmpegProgressInfo.Position.Ticks / _songDurationTicks * 100));
                 }
                 catch (OverflowException)
                 {
-                    _log?.Error($"Position: {foo.Position.Ticks}, Duration: {_songDurationTicks}, Song: {_currentSong}");
+                    _log?.Error($"Position: {ffmpegProgressInfo.Position.Ticks}, Duration: {_songDurationTicks}, Song: {_currentSong}");
                 }
 
                 var args = new SongConversionProgressArgs();
@@ -562,11 +562,11 @@ namespace Talteto.Converter.Commons.Models
         public override bool Equals(object obj)
         {
             // Converters are equal when their Ids match, compared against any ISongConverter.
-            var storage = obj as ISongConverter;
-            if (storage == null)
+            var target = obj as ISongConverter;
+            if (target == null)
                 return false;
 
-            return this.Id.Equals(storage.Id);
+            return this.Id.Equals(target.Id);
         }
 
         /// <summary>

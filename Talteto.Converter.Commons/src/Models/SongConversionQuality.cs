@@ -72,12 +72,12 @@ namespace Talteto.Converter.Commons.Models
 
         public override bool Equals(object obj)
         {
-            var t = obj as SongConversionQuality;
+            var other = obj as SongConversionQuality;
 
-            if (t == null)
+            if (other == null)
                 return false;
 
-            return string.Equals(this._name, t._name) && string.Equals(this._value, t._value);
+            return string.Equals(this._name, other._name) && string.Equals(this._value, other._value);
         }
     }
 }

@@ -36,11 +36,11 @@ namespace Talteto.Converter.Commons.Naming
 
         public override bool Equals(object obj)
         {
-            var t = obj as NamingScheme;
-            if (t == null)
+            var other = obj as NamingScheme;
+            if (other == null)
                 return false;
 
-            return this.Id == t.Id;
+            return this.Id == other.Id;
         }
     }
 }
