@@ -342,8 +342,7 @@ namespace Talteto.Converter.Commons.Models
             // CreateDirectory creates missing folders and leaves existing ones alone.
             playlistName = playlistName ?? string.Empty;
 
-            var tTargetFolder = Directory.CreateDirectory(Path.Combine(targetFolder, playlistName)).FullName;
-            targetFolder = tTargetFolder;
+            targetFolder = Directory.CreateDirectory(Path.Combine(targetFolder, playlistName)).FullName;
 
             // An empty generated name yields a file named only by the extension.
             var targetFile = string.Format(Path.Combine(targetFolder, @"{0}" + _defaultExtension), _taltetoFileNaming.GenerateFileName(CurrentNamingScheme, song));
@@ -358,7 +357,7 @@ namespace Talteto.Converter.Commons.Models
             // handler is swapped afterwards so duration and progress lines are parsed separately.
             ff.OnErrorDataReceived += OnDurationDataReceived;
 
-            var s = ff.Call("ffmpeg.exe -i \"" + song.FilePath + "\" -f null -", "");
+            ff.Call("ffmpeg.exe -i \"" + song.FilePath + "\" -f null -", "");
 
             ff.OnErrorDataReceived -= OnDurationDataReceived;
             ff.OnErrorDataReceived += OnErrorDataReceived;
