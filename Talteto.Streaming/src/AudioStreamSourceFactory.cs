@@ -89,39 +89,39 @@ namespace Talteto.Streaming
             if (AudioStreamSourceFactory._audioStreamSources == null)
                 AudioStreamSourceFactory._audioStreamSources = GetAllAudioStreamSources(log, languageHelper);
 
-            IAudioStreamingSource tmp = AudioStreamSourceFactory._audioStreamSources.FirstOrDefault();
-            if (tmp != null)
-                log?.Info("Found AudioStreamSource as first source: " + tmp.Name);
-            return tmp;
+            IAudioStreamingSource audioStreamSource = AudioStreamSourceFactory._audioStreamSources.FirstOrDefault();
+            if (audioStreamSource != null)
+                log?.Info("Found AudioStreamSource as first source: " + audioStreamSource.Name);
+            return audioStreamSource;
         }
 
         public static IAudioStreamingSource GetNewAudioStreamingSourceBy(IAudioStreamingSource _selectedAudioStreamSource, Language languageHelper, IAbLog log)
         {
             // Guid.Empty stands for no selection and normally matches no source, which leads to
             // the fallback to the first source.
-            Guid instantReplayProviderId = Guid.Empty;
+            Guid id = Guid.Empty;
             if (_selectedAudioStreamSource != null)
-                instantReplayProviderId = _selectedAudioStreamSource.Id;
+                id = _selectedAudioStreamSource.Id;
 
-            return GetNewAudioStreamingSourceBy(instantReplayProviderId, languageHelper, log);
+            return GetNewAudioStreamingSourceBy(id, languageHelper, log);
         }
 
         public static IAudioStreamingSource GetNewAudioStreamingSourceBy(Guid Id, Language languageHelper, IAbLog log = null)
         {
-            IAudioStreamingSource ret = null;
+            IAudioStreamingSource audioStreamSource = null;
 
             List<IAudioStreamingSource> audioSources = GetAllAudioStreamSources(log, languageHelper);
             if (audioSources.Count > 0)
             {
-                var tmp = audioSources.Where(p => p.Id.Equals(Id)).FirstOrDefault();
-                if (tmp == null)
-                    ret = GetFirstAudioStreamSource(log, languageHelper);
-                else ret = tmp;
+                var audioOutput = audioSources.Where(p => p.Id.Equals(Id)).FirstOrDefault();
+                if (audioOutput == null)
+                    audioStreamSource = GetFirstAudioStreamSource(log, languageHelper);
+                else audioStreamSource = audioOutput;
 
                 // A new instance of the chosen type is returned, so the caller never receives the
                 // scanned or cached instance.
-                if (ret != null)
-                      ret = Activator.CreateInstance(ret.GetType(), System.Windows.Application.Current) as IAudioStreamingSource;
+                if (audioStreamSource != null)
+                      audioStreamSource = Activator.CreateInstance(audioStreamSource.GetType(), System.Windows.Application.Current) as IAudioStreamingSource;
 
             }
             else
@@ -130,7 +130,7 @@ namespace Talteto.Streaming
                 return null;
             }
 
-            return ret;
+            return audioStreamSource;
         }
         #endregion
     }
