@@ -329,9 +329,9 @@ namespace Talteto.Streaming.Web.Spotify
                                 _currentSong.MediumAlbumImageUri = GetCorrectImageUri(_currentTaltetoBrowserData.SmallAlbumImageUri, 320);
                                 _currentSong.SmallAlbumImageUri = GetCorrectImageUri(_currentTaltetoBrowserData.SmallAlbumImageUri, 160);
                             }
-                            catch (Exception q)
+                            catch (Exception ex)
                             {
-                                _logger?.Error("Amazon images could not be loaded.", q);
+                                _logger?.Error("Amazon images could not be loaded.", ex);
                             }
 
                             _playlist?.Add(_currentSong);
@@ -359,9 +359,9 @@ namespace Talteto.Streaming.Web.Spotify
                             // updated, so an identical repost is ignored.
                             _oldTaltetoBrowserData = _currentTaltetoBrowserData;
                         }
-                        catch (Exception q)
+                        catch (Exception ex)
                         {
-                            _logger?.Error("Could not convert Json to Object", q);
+                            _logger?.Error("Could not convert Json to Object", ex);
 
                             return "Thanks!";
                         }
@@ -442,9 +442,9 @@ namespace Talteto.Streaming.Web.Spotify
 
                 _taltetoHttpServer = null;
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
-                eResult = q;
+                eResult = ex;
             }
 
             OnAudioStreamSourceDisconnected(new StreamIsDisconnectedEventArgs()
@@ -526,9 +526,9 @@ namespace Talteto.Streaming.Web.Spotify
                 _taltetoHttpServer.Stop();
                 _taltetoHttpServer = null;
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
-                _logger.Error("Error while disposing webserver", q);
+                _logger.Error("Error while disposing webserver", ex);
             }
         }
 
