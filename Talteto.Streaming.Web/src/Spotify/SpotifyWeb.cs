@@ -460,10 +460,10 @@ namespace Talteto.Streaming.Web.Spotify
         // to the UI that a property has changed thus allowing ui update.
         public void OnPropertyChanged(string propertyName)
         {
-            var tmp = PropertyChanged;
-            if (tmp != null)
+            var handler = PropertyChanged;
+            if (handler != null)
             {
-                tmp(this, new PropertyChangedEventArgs(propertyName));
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
@@ -482,12 +482,12 @@ namespace Talteto.Streaming.Web.Spotify
                 return false;
             }
 
-            if (!(obj is IAudioStreamingSource objAssource))
+            if (!(obj is IAudioStreamingSource objAsSource))
             {
                 return false;
             }
 
-            return (Id == objAssource.Id);
+            return (Id == objAsSource.Id);
         }
 
         public void StopRecording() { }
