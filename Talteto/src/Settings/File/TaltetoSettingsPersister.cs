@@ -32,14 +32,10 @@ namespace Talteto.Settings.File
         /// </summary>
         private string GetFullSettingsPath()
         {
-            var ai = AbstractApplication.AppInformation;
-
-            var applicationLocalAppDataPath = AbCommons.Helper.ApplicationPathHelper.GetApplicationLocalAppDataPath(ai);
+            var applicationLocalAppDataPath = AbCommons.Helper.ApplicationPathHelper.GetApplicationLocalAppDataPath(AbstractApplication.AppInformation);
             ZlpIOHelper.CreateDirectory(applicationLocalAppDataPath);
 
-            var full = ZlpPathHelper.Combine(applicationLocalAppDataPath, "settings.xml");
-            
-            return full;
+            return ZlpPathHelper.Combine(applicationLocalAppDataPath, "settings.xml");
         }
 
 
