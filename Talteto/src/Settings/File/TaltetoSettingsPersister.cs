@@ -126,11 +126,11 @@ namespace Talteto.Settings.File
             {
                 // Only TaltetoSettings instances are written. Any other implementation is
                 // ignored without notice.
-                if (settings is TaltetoSettings rs)
+                if (settings is TaltetoSettings taltetoSettings)
                 {
                     try
                     {
-                        SerializationHelper.XmlSerializeToFile(rs, GetFullSettingsPath());
+                        SerializationHelper.XmlSerializeToFile(taltetoSettings, GetFullSettingsPath());
                     }
                     catch (Exception ex)
                     {
