@@ -166,10 +166,9 @@ namespace Talteto.Services
                 // Substring(12) skips the "out_time_ms=" key.
                 if (long.TryParse(line.Substring(12), out var microseconds))
                 {
-                    var currentPosition = microseconds; // FFmpeg outputs microseconds
                     // The value is treated as microseconds. Example: 31,250,000 in a 62.5 s cut
                     // gives 31,250,000 * 100 / 62,500,000 = 50.
-                    var percentage = (int)((currentPosition * 100) / (cutDuration.TotalMilliseconds * 1000));
+                    var percentage = (int)((microseconds * 100) / (cutDuration.TotalMilliseconds * 1000));
                     percentage = Math.Min(100, Math.Max(0, percentage));
                     progress.Report(percentage);
                 }
