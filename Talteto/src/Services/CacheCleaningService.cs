@@ -26,7 +26,7 @@ namespace Talteto.Services
         public void CleanCache(string cacheFolder, params string[] extensions)
         {
             _log?.Info("Cache cleaning started. ");
-            var files = extensions.Select(p => p)
+            var files = extensions
                 .SelectMany(i => FileHelper.GetFiles(cacheFolder, i, _log))
                 .ToArray();
 
