@@ -21,8 +21,7 @@ namespace Talteto.Gui.AbApi.Handler
         {
             var data = Data.Data;
             var url = (string)data["url"];
-            var version = (string)data["version"];
-            _version = version;
+            _version = (string)data["version"];
 
             _appName = Data.AppName;
             _downloadDirectory = Path.Combine(
