@@ -31,10 +31,9 @@ namespace Talteto.Gui.Services
                 UseDescriptionForTitle = true // This applies to the Vista style dialog only, not the old dialog.
             };
             // The main window owns the dialog, so the dialog stays modal over it.
-            if ((bool)dlg.ShowDialog(Application.Current.MainWindow)!)
+            if ((bool)dlg.ShowDialog(Application.Current.MainWindow))
             {
-                var folder = dlg.SelectedPath;
-                return folder;
+                return dlg.SelectedPath;
             }
 
             return "";
