@@ -23,16 +23,13 @@ namespace Talteto.Gui.Settings.File
         /// </summary>
         private string GetFullSettingsPath()
         {
-            var info = App.GetAppInformation();
-            var appDataPath = ApplicationHelper.GetApplicationLocalAppDataPath(info);
+            var appDataPath = ApplicationHelper.GetApplicationLocalAppDataPath(App.GetAppInformation());
 
             // CreateDirectory does nothing if the folder exists, so every call ensures it is there
             // before the file is read or written.
             System.IO.Directory.CreateDirectory(appDataPath);
 
-            var path = System.IO.Path.Combine(appDataPath, "settings.xml");
-
-            return path;
+            return System.IO.Path.Combine(appDataPath, "settings.xml");
         }
 
         /// <summary>
