@@ -42,8 +42,7 @@ namespace Talteto.Gui.ViewModels
         {
             // An object that is not a streaming source clears the current source, so the text
             // becomes empty.
-            IBaseAudioStreamingSource newRecEntry = obj as IBaseAudioStreamingSource;
-            this._audioStreamingSource = newRecEntry;
+            this._audioStreamingSource = obj as IBaseAudioStreamingSource;
             UpdateTranslation();
         }
 
