@@ -68,8 +68,8 @@ namespace Talteto.Gui.Views
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // An empty or whitespace Tag means the live player. Otherwise Tag names a tutorial.
-            string isTutorial = Tag as string;
-            if (String.IsNullOrWhiteSpace(isTutorial))
+            string tag = Tag as string;
+            if (String.IsNullOrWhiteSpace(tag))
             {
                 playerViewModel = new PlayerViewModel(_settings, Log.Instance);
                 DataContext = playerViewModel;
@@ -87,7 +87,7 @@ namespace Talteto.Gui.Views
             {
                 // Tag matching ignores case. An unknown value leaves tutorialPlayerViewModel
                 // unchanged, which is null on first load.
-                switch (isTutorial.ToLowerInvariant())
+                switch (tag.ToLowerInvariant())
                 {
                     case "tutorial-spotify":
                         this.tutorialPlayerViewModel = new TutorialPlayerViewModel("Spotify");

@@ -32,8 +32,8 @@ namespace Talteto.Gui.Views
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            string isTutorial = Tag as string;
-            if (String.IsNullOrWhiteSpace(isTutorial))
+            string tag = Tag as string;
+            if (String.IsNullOrWhiteSpace(tag))
             {
                 _waitingForTargetViewModel = new WaitingForTargetViewModel();
                 DataContext = _waitingForTargetViewModel;
