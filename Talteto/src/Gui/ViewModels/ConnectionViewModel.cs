@@ -55,17 +55,17 @@ namespace Talteto.Gui.ViewModels
         private ISettingsPersister _settingsPersister;
         private ISettings _settings;
         private IMessageBoxService _messageBoxService;
-        private IAbLog log;
+        private IAbLog _log;
         private LanguageHelper _languageHelper;
 
-        public ConnectionViewModel(ISettings settings, ISettingsPersister settingsPersister, IMessageBoxService messageBoxService, IAbLog _log, LanguageHelper languageHelper)
+        public ConnectionViewModel(ISettings settings, ISettingsPersister settingsPersister, IMessageBoxService messageBoxService, IAbLog log, LanguageHelper languageHelper)
         {
-            log = _log;
+            _log = log;
             // At design time nothing else is set up. Settings, the command and the sources stay
             // null.
             if (DebugHelper.IsDesignTime()) return;
 
-            log?.Debug("Starting ConnectionViewModel");
+            _log?.Debug("Starting ConnectionViewModel");
 
             _settings = settings;
             _settingsPersister = settingsPersister;
@@ -81,8 +81,8 @@ namespace Talteto.Gui.ViewModels
             // task. The list is set before the selection, so the selection can refer to it.
             Task.Factory.StartNew(() =>
             {
-                AudioStreamSources = AudioStreamSourceFactory.GetAllAudioStreamSources(log, languageHelper);
-                SelectedAudioStreamSource = AudioStreamSourceFactory.GetNewAudioStreamingSourceBy(_settings.CurrentStreamingPlugin, _languageHelper, log);
+                AudioStreamSources = AudioStreamSourceFactory.GetAllAudioStreamSources(_log, languageHelper);
+                SelectedAudioStreamSource = AudioStreamSourceFactory.GetNewAudioStreamingSourceBy(_settings.CurrentStreamingPlugin, _languageHelper, _log);
             });
         }
 
@@ -91,7 +91,7 @@ namespace Talteto.Gui.ViewModels
         {
             // Colleagues receive a new source built from the selection, not the selected instance
             // itself.
-            Mediator.NotifyColleagues(MediatorToken.WaitingForTarget, AudioStreamSourceFactory.GetNewAudioStreamingSourceBy(_selectedAudioStreamSource, _languageHelper, log));
+            Mediator.NotifyColleagues(MediatorToken.WaitingForTarget, AudioStreamSourceFactory.GetNewAudioStreamingSourceBy(_selectedAudioStreamSource, _languageHelper, _log));
         }
         #endregion
     }
