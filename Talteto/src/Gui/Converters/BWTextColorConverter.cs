@@ -18,7 +18,7 @@ namespace Talteto.Gui.Converters
         {
             // A wrong value count or an unset binding gives the light brush.
             if (values.Length != 3) return LightBrush;
-            if (((object[])values).Contains(DependencyProperty.UnsetValue)) return LightBrush;
+            if (values.Contains(DependencyProperty.UnsetValue)) return LightBrush;
 
             // Each value must be a boxed double or the cast throws. Dark only when radius exceeds
             // width, e.g. radius 30 against width 20.

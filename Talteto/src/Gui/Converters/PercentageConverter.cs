@@ -11,7 +11,7 @@ namespace Talteto.Gui.Converters
         {
             // A binding that is not ready yet shows "0 %".
             if (values.Length != 3) return "0 %";
-            if (((object[])values).Contains(DependencyProperty.UnsetValue)) return "0 %";
+            if (values.Contains(DependencyProperty.UnsetValue)) return "0 %";
 
             double minimum = (double)values[0];
             double maximum = (double)values[1];
