@@ -20,7 +20,7 @@ using Talteto.Gui.Settings;
 using Talteto.Streaming;
 using Talteto.Streaming.Commons.Delegates;
 using Talteto.Streaming.Commons.Interfaces;
-using Resources = System.Windows.Application;
+using Application = System.Windows.Application;
 
 namespace Talteto.Gui.ViewModels
 {
@@ -402,7 +402,7 @@ namespace Talteto.Gui.ViewModels
             if(e.LastSong != null)
                 OnConvertSong(new ConvertSongArguments() { Song = e.LastSong });
             Mediator.NotifyColleagues(MediatorToken.ShowInformationNotification,
-                Resources.Current.FindResource("Talteto.Gui.ShellView.Disconnected") as string);
+                Application.Current.FindResource("Talteto.Gui.ShellView.Disconnected") as string);
             Mediator.NotifyColleagues(MediatorToken.Disconnected, e.Error);
             SelectedView = nameof(ViewNames.ConnectionView);
             // The source is cleared last, so SetRecordButtonText falls back to RecordText until a
