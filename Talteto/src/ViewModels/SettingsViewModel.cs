@@ -350,8 +350,8 @@ namespace Talteto.ViewModels
                 Title = "Wake Up"
             };
 
-            var r = new TaltetoFileNaming();
-            NameSample = r.GenerateFileName(SelectedNamingScheme, song) + ".mp3";
+            var taltetoNaming = new TaltetoFileNaming();
+            NameSample = taltetoNaming.GenerateFileName(SelectedNamingScheme, song) + ".mp3";
             if (AlbumFolderCreation)
             {
                 NameSample = song.Album + '\\' + NameSample;
