@@ -43,7 +43,7 @@ namespace Talteto.ViewModels
         private BitmapImage _backgroundImage;
         private string _albumURL;
         private bool _isRecording;
-        private bool _playlistName;
+        private bool _isPlaylistNameShown;
         private ITaltetoSettings _taltetoSettings;
         private string _playlistOrAlbumName;
         private RecordingMode _recordingMode;
@@ -192,7 +192,7 @@ namespace Talteto.ViewModels
 
             _webClient = new WebClient();
             _webClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(DownloadDataCompleted);
-            _playlistName = false;
+            _isPlaylistNameShown = false;
             DisconnectHelpView = "EmptyGrid";
 
             // Silence stops the recording through a disconnect, and does nothing when not
@@ -363,7 +363,7 @@ namespace Talteto.ViewModels
             if (song.SongType == SongTypes.Advertisment)
             {
                 // When a playlist name is shown, album names must not replace it.
-                if (!_playlistName)
+                if (!_isPlaylistNameShown)
                 {
                     PlaylistOrAlbumName = string.Empty;
                 }
@@ -371,7 +371,7 @@ namespace Talteto.ViewModels
             }
             else 
             {
-                if (!_playlistName)
+                if (!_isPlaylistNameShown)
                 {
                     PlaylistOrAlbumName = song.Album;
                 }
@@ -430,7 +430,7 @@ namespace Talteto.ViewModels
             // instead of escaping the handler.
             try
             {
-                if (!_playlistName)
+                if (!_isPlaylistNameShown)
                 {
                     PlaylistOrAlbumName = (obj as SongDataUpdatedEventArgs).Song.Album;
                 }
@@ -460,13 +460,13 @@ namespace Talteto.ViewModels
                 _recordingMode = args.RecordingMode;
                 // The playlist name stays fixed only in Playlist mode; other modes clear it and
                 // let album names show.
-                _playlistName = true;
+                _isPlaylistNameShown = true;
 
                 if (_recordingMode == RecordingMode.Playlist)
                     PlaylistOrAlbumName = args.Playlist.Name;
                 else
                 {
-                    _playlistName = false;
+                    _isPlaylistNameShown = false;
                     PlaylistOrAlbumName = string.Empty;
                 }
                 
@@ -474,7 +474,7 @@ namespace Talteto.ViewModels
             else 
             {
                 _recordingMode = args.RecordingMode;
-                _playlistName = false;
+                _isPlaylistNameShown = false;
                 PlaylistOrAlbumName = string.Empty;
             }
         }
