@@ -162,7 +162,7 @@ namespace Talteto.ViewModels
 
         public bool IsSongSelected
         {
-            // Raises no change notification itself. OnSelectedSongChangedAsync raises it.
+            // Raises no change notification itself. OnSelectedSongChanged raises it.
             get => _selectedSong != null;
         }
 
@@ -813,7 +813,7 @@ namespace Talteto.ViewModels
                 }
             }
 
-            OnSelectedSongChangedAsync();
+            OnSelectedSongChanged();
         }
 
         private async Task<MessageBoxResult> ShowConfirmationDialogAsync()
@@ -829,7 +829,7 @@ namespace Talteto.ViewModels
             return await AbMessageBox.ShowInternalAsync(popup, null, MessageBoxButton.OK);
         }
 
-        private void OnSelectedSongChangedAsync()
+        private void OnSelectedSongChanged()
         {
             // Always reset IsDirty when song changes
             IsDirty = false;
