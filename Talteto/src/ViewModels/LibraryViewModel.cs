@@ -592,15 +592,15 @@ namespace Talteto.ViewModels
 
         #region Library-related
         #region Song information
-        private void LibraryManager_OnSongsLoaded(List<Song> obj)
+        private void LibraryManager_OnSongsLoaded(List<Song> songs)
         {
-            if (obj == null)
+            if (songs == null)
             {
                 Log?.Error($"Songs were null");
                 return;
             }
 
-            foreach (var song in obj)
+            foreach (var song in songs)
             {
                 // A song with no title is shown by its file name, and album and artist are
                 // blanked.
@@ -613,7 +613,7 @@ namespace Talteto.ViewModels
             }
 
             // Replaces the whole collection instead of editing it item by item.
-            Songs = new ObservableCollection<Song>(obj);
+            Songs = new ObservableCollection<Song>(songs);
         }
 
         internal void LaunchSong(Song song)

@@ -349,13 +349,13 @@ namespace Talteto.Gui.ViewModels
             _libraryManager.LoadSongsAsync(_settings.LibraryPath);
         }
 
-        private void _libraryManager_OnSongsLoaded(List<Song> obj)
+        private void _libraryManager_OnSongsLoaded(List<Song> songs)
         {
-            if(obj == null)
+            if(songs == null)
                 _log?.Error("Songs were null");
             else
             {
-                foreach (var song in obj)
+                foreach (var song in songs)
                 {
                     // Songs without a title show their file name, and artist and album are cleared
                     // so the old tags don't show next to it.
@@ -366,7 +366,7 @@ namespace Talteto.Gui.ViewModels
                         song.Title = Path.GetFileName(song.FilePath);
                     }
                 }
-                Songs = obj;
+                Songs = songs;
             }
         }
 
