@@ -28,9 +28,9 @@ namespace Talteto.Views.Home
         /// <summary>
         /// Null settings are ignored and leave the animation as it is.
         /// </summary>
-        private void PlayerViewModel_OnSettingsChanged(ITaltetoSettings obj)
+        private void PlayerViewModel_OnSettingsChanged(ITaltetoSettings settings)
         {
-            _settings = obj;
+            _settings = settings;
             if (_settings != null)
             {
                 if (_settings.ShowAnimation)
