@@ -62,11 +62,11 @@ namespace Talteto.Views
         /// </summary>
         private void ListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var songInformation = ((FrameworkElement)e.OriginalSource).DataContext as Song;
+            var song = ((FrameworkElement)e.OriginalSource).DataContext as Song;
 
-            if (songInformation == null) return;
+            if (song == null) return;
 
-            _libraryViewModel.LaunchSong(songInformation);
+            _libraryViewModel.LaunchSong(song);
 
         }
 
