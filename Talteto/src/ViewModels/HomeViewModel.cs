@@ -110,8 +110,7 @@ namespace Talteto.ViewModels
         /// </summary>
         private void SongConversionQueue_OnNormalizationFailed(Guid id, Song song, Exception ex)
         {
-            var songConversionItem = new SongConversionItem(id, song);
-            NotifyColleagues(MediatorToken.HideNormalizationNotification, songConversionItem);
+            NotifyColleagues(MediatorToken.HideNormalizationNotification, new SongConversionItem(id, song));
             Log?.Error($"Failed to apply normalization operation on: {song.FilePath}, Id: {id}.", ex);
         }
 

@@ -204,8 +204,7 @@ namespace Talteto.ViewModels
         {
             InvokePropertyChanged(nameof(IsWebsiteVersion));
 
-            var mainWindow = Application.Current as App;
-            mainWindow.ShowTipFeatureLimitationScreen();
+            (Application.Current as App).ShowTipFeatureLimitationScreen();
         }
 
         private void ShowDisconnectView(object obj) 

@@ -98,8 +98,7 @@ public class WaitingForTargetViewModel : TaltetoViewModel
     private void NewTarget(object obj)
     {
         var args = obj as WaitingForTargetArgs;
-        var audioStreamingSource = args.AudioStreamingSource;
-        _audioStreamingSource = audioStreamingSource;
+        _audioStreamingSource = args.AudioStreamingSource;
         _audioStreamingSource.OnWaitingActionDescriptionUpdated += AudioStreamingSource_OnWaitingActionDescriptionUpdated;
         UpdateTranslation();
     }
