@@ -277,13 +277,13 @@ namespace Talteto.ViewModels
             }
             else
             {
-                Task.Factory.StartNew((Action)(() =>
+                Task.Factory.StartNew(() =>
                 {
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         BackgroundImage = e.Result.ToImage(Log);
                     }));
-                }));
+                });
             }
         }
 
