@@ -131,7 +131,7 @@ namespace Talteto.ViewModels.Home
         {
             Log?.Info("[CMD] WhatsThis");
             // Toggles between the help text and the empty grid.
-            SelectedHelpView = SelectedHelpView.Equals("HelpTextGrid") ? SelectedHelpView = "EmptyGrid" : SelectedHelpView = "HelpTextGrid";
+            SelectedHelpView = SelectedHelpView.Equals("HelpTextGrid") ? "EmptyGrid" : "HelpTextGrid";
         }
 
         private void SingleTrack(object obj)
