@@ -92,7 +92,7 @@ namespace Talteto.Tests
             Assert.True(ffmpeg.Call("-i song.wav -f null -", _dir));
             var probe = new FFprobeConsoleWrapper(null);
             var probed = new List<string>();
-            probe.OnErrorDataReceived += (s, e) => probed.Add(e.Data);
+            probe.OnOutputDataReceived += (s, e) => probed.Add(e.Data);
             probe.Call("-v quiet -print_format json -show_streams song.wav", _dir);
             Assert.Contains(probed, l => l.Contains("\"channels\": 2"));
 

@@ -184,12 +184,12 @@ namespace Talteto.Core.Normalization.EbuR128
             OnSongNormalizationStarted(_songConversionItem);
 
             // Probing input song wave properties given to the ffprobe executable.
-            ffprobeConsole.OnErrorDataReceived += FfprobeConsoleWrapper_OnProbeDataReceived;
-            // ffprobe's JSON lines arrive through OnErrorDataReceived and are collected in
+            ffprobeConsole.OnOutputDataReceived += FfprobeConsoleWrapper_OnProbeDataReceived;
+            // ffprobe's JSON lines arrive through OnOutputDataReceived and are collected in
             // _formatInformation. The handler is removed right after the call so later runs do not
             // append to it.
             ffprobeConsole.Call(string.Format("-v quiet -print_format json -show_streams \"{0}\"", _song.FilePath));
-            ffprobeConsole.OnErrorDataReceived -= FfprobeConsoleWrapper_OnProbeDataReceived;
+            ffprobeConsole.OnOutputDataReceived -= FfprobeConsoleWrapper_OnProbeDataReceived;
             // Must run before the second pass, which needs the frequency, codec and channels.
             _waveInputParameters = GetWaveInputParametersFromJson(_formatInformation);
 

@@ -9,11 +9,11 @@ namespace Talteto.Ffmpeg.ffmpeg3
 {
     /// <summary>
     /// Runs the bundled ffprobe.exe at below-normal priority and waits for it to finish. Failures
-    /// are logged, not thrown, so callers get results only through OnErrorDataReceived.
+    /// are logged, not thrown, so callers get results only through OnOutputDataReceived.
     /// </summary>
     public class FFprobeConsoleWrapper
     {
-        public event DataReceivedEventHandler OnErrorDataReceived = (c, d) => { };
+        public event DataReceivedEventHandler OnOutputDataReceived = (c, d) => { };
 
         private readonly IAbLog _log;
         private readonly string _ffprobePath;
@@ -61,7 +61,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
                 var isReading = false;
                 try
                 {
-                    // Standard output lines are what OnErrorDataReceived raises; standard error
+                    // Standard output lines are what OnOutputDataReceived raises; standard error
                     // lines are only logged.
                     process.OutputDataReceived += (sender, e) =>
                     {
@@ -71,7 +71,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
                         }
                         else
                         {
-                            OnErrorDataReceived(sender, e);
+                            OnOutputDataReceived(sender, e);
                             _log?.Info("ffprobe:" + e.Data);
                         }
                     };

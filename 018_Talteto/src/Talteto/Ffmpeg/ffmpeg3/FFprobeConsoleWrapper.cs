@@ -19,7 +19,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
         /// </summary>
         private int timeout = 6000000;
         private readonly string _ffprobePath;
-        public event DataReceivedEventHandler OnErrorDataReceived = (c, e) => { };
+        public event DataReceivedEventHandler OnOutputDataReceived = (c, e) => { };
 
         public FFprobeConsoleWrapper(IAbLog log)
         {
@@ -75,7 +75,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
                         }
                         else
                         {
-                            OnErrorDataReceived(sender, e);
+                            OnOutputDataReceived(sender, e);
                             _log?.Info("ffprobe:" + e.Data);
                         }
                     };

@@ -197,9 +197,9 @@ namespace Talteto.Core.Normalization.EbuR128
 
             // Every line the probe raises is collected. The handler is detached right after the
             // call so later calls cannot add to the format information.
-            ffmpegProbe.OnErrorDataReceived += FfprobeConsoleWrapper_OnProbeDataReceived;
+            ffmpegProbe.OnOutputDataReceived += FfprobeConsoleWrapper_OnProbeDataReceived;
             ffmpegProbe.Call($"-v quiet -print_format json -show_streams \"{_song.FilePath}\"");
-            ffmpegProbe.OnErrorDataReceived -= FfprobeConsoleWrapper_OnProbeDataReceived;
+            ffmpegProbe.OnOutputDataReceived -= FfprobeConsoleWrapper_OnProbeDataReceived;
 
             // Returns null when the probe output is not usable JSON or has no stream. In that case
             // both ffmpeg passes are skipped and the original file is left as it is.
@@ -330,7 +330,7 @@ namespace Talteto.Core.Normalization.EbuR128
         }
 
         /// <summary>
-        ///     Handles the OnErrorDataReceived event of the FfprobeConsoleWrapper control.
+        ///     Handles the OnOutputDataReceived event of the FfprobeConsoleWrapper control.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="DataReceivedEventArgs" /> instance containing the event data.</param>
