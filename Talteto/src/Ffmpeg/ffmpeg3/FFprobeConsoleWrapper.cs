@@ -121,7 +121,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
             }
         }
 
-        public bool IsFfmpegExeAvailable()
+        public bool IsFfprobeExeAvailable()
         {
             return ZlpIOHelper.FileExists(_ffprobePath);
         }

@@ -135,9 +135,9 @@ namespace Talteto.Ffmpeg.ffmpeg3
         }
 
         /// <summary>
-        /// Despite its name, this checks for ffprobe.exe.
+        /// Checks for ffprobe.exe.
         /// </summary>
-        public bool IsFfmpegExeAvailable()
+        public bool IsFfprobeExeAvailable()
         {
             return File.Exists(_ffprobePath);
         }
