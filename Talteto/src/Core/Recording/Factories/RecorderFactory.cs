@@ -18,21 +18,19 @@ namespace Talteto.Core.Recording.Factories
             if (baseAudioStreamingSource == null) return null;
             if (baseAudioStreamingSource.IsControlledExternally)
             {
-                var stereomixBassRecorder = new StereomixBassRecorder(baseAudioStreamingSource, baseFolder, cachePath, recordAds, log, recordingMode)
+                return new StereomixBassRecorder(baseAudioStreamingSource, baseFolder, cachePath, recordAds, log, recordingMode)
                 {
                     CancelWhenSilent = cancelWhenSilent,
                     TimeoutForSilence = timeoutForSilence
                 };
-                return stereomixBassRecorder;
             }
             else
             {
-                var userControlledBassRecorder = new UserControlledBassRecorder(baseAudioStreamingSource, baseFolder, cachePath, recordAds, log, recordingMode)
+                return new UserControlledBassRecorder(baseAudioStreamingSource, baseFolder, cachePath, recordAds, log, recordingMode)
                 {
                     CancelWhenSilent = cancelWhenSilent,
                     TimeoutForSilence = timeoutForSilence
                 };
-                return userControlledBassRecorder;
             }
         }
     }
