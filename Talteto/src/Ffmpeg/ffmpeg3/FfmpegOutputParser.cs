@@ -202,7 +202,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
                     throw new FFmpegDurationUnavailableException();
                 }
 
-                var _ = double.TryParse(match.Groups["start_time"].Value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double silence_start);
+                double.TryParse(match.Groups["start_time"].Value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double silence_start);
                 // Splits the double into seconds and milliseconds: 2.5 gives 2 s and 500 ms. The
                 // millisecond part is truncated, not rounded.
                 _duration = new TimeSpan(0, 0, 0, (int)Math.Floor(silence_start), (int)((silence_start % 1) * 1000));
@@ -227,7 +227,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
                     throw new FFmpegDurationUnavailableException();
                 }
 
-                var _ = double.TryParse(match.Groups["end_time"].Value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double silence_end);
+                double.TryParse(match.Groups["end_time"].Value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double silence_end);
                 _duration = new TimeSpan(0, 0, 0, (int)Math.Floor(silence_end), (int)((silence_end % 1) * 1000));
                 return _duration;
             }
@@ -251,7 +251,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
                     throw new FFmpegDurationUnavailableException();
                 }
 
-                var _ = double.TryParse(match.Groups["silence_duration"].Value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double silence_duration);
+                double.TryParse(match.Groups["silence_duration"].Value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double silence_duration);
                 _duration = new TimeSpan(0, 0, 0, (int)Math.Floor(silence_duration), (int)((silence_duration % 1) * 1000));
                 return _duration;
             }
