@@ -114,7 +114,7 @@ namespace Talteto.Core.Storage.Services
             throw new NotImplementedException();
         }
 
-        public IEnumerable<T> Find<T>(string collectionName, Expression<Func<T, bool>> predicate, int skip = 0, int limit = 2147483647) where T : new()
+        public IEnumerable<T> Find<T>(string collectionName, Expression<Func<T, bool>> predicate, int skip = 0, int limit = int.MaxValue) where T : new()
         {
             throw new NotImplementedException();
         }
