@@ -15,7 +15,7 @@ namespace Talteto.Core.Devices.Factories
         {
             var deviceEnumerator = new MMDeviceEnumerator();
             var devices = deviceEnumerator.EnumAudioEndpoints(DataFlow.Render, DeviceState.Active);
-            return devices.Where(p => p.FriendlyName.Contains("Obrotia Talteto Audio Device")).AsEnumerable().Any();
+            return devices.Where(p => p.FriendlyName.Contains("Obrotia Talteto Audio Device")).Any();
         }
 
         public static MMDevice GetTaltetoDevice(IAbLog log = null)
