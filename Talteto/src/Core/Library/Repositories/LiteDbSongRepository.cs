@@ -216,20 +216,20 @@ namespace Talteto.Core.Library.Repositories
             }
 
             // Removal happens after the loop so the loop's index into _songs stays valid.
-            foreach (var x in notExistingSongs)
+            foreach (var notExistingSong in notExistingSongs)
             {
-                _songs.Remove(x);
+                _songs.Remove(notExistingSong);
             }
 
             notExistingSongs = null;
             var counter = 0;
             // Pass 2: each remaining file becomes a stored song. A failure on one file is logged
             // and skipped.
-            foreach (var s in unknownSongsFiles)
+            foreach (var filePath in unknownSongsFiles)
             {
                 try
                 {
-                    var song = GetSongFromFilePath(s);
+                    var song = GetSongFromFilePath(filePath);
                     OnUpdateProgress(counter, unknownSongsFiles.Count, song);
                     // A file still locked, or one that no converter reads, gives a song without
                     // path: it is not stored, and the next pass tries the file again.
