@@ -68,7 +68,7 @@ namespace Talteto.Core.Browsers
 
         public static Guid VivaldiId = new Guid("{CA7ADF5F-1675-41E2-ACC1-18F208E77823}");
 
-        public static Guid SystemBrowser = new Guid("{2FE9254B-391D-429A-BBE2-43DD0576355B}");
+        public static Guid SystemBrowserId = new Guid("{2FE9254B-391D-429A-BBE2-43DD0576355B}");
 
         public static IList<BaseBrowser> GetAllBrowsers(IAbLog logger, ILanguage language)
         {

@@ -26,7 +26,7 @@ namespace Talteto.Core.Browsers
 
         public SystemBrowser(IAbLog logger, ILanguage language) : base(logger, language)
         {
-            // Must match BrowserFactory.SystemBrowser.
+            // Must match BrowserFactory.SystemBrowserId.
             Id = new Guid("{2FE9254B-391D-429A-BBE2-43DD0576355B}");
             Name = nameof(SystemBrowser);
             Init();
