@@ -32,24 +32,24 @@ namespace Talteto.Core.Browsers.Chromium
             try
             {
                 string browserPath = null;
-                var ff = Registry.GetValue(
+                var registryValue = Registry.GetValue(
                     @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\chrome.exe",
                     null, null);
-                if (ff != null)
+                if (registryValue != null)
                 {
-                    browserPath = (string)ff;
+                    browserPath = (string)registryValue;
                 }
 
                 // The per-user key is consulted only if the machine value is missing or its file
                 // is gone.
                 if (string.IsNullOrEmpty(browserPath) || !File.Exists(browserPath))
                 {
-                    ff = Registry.GetValue(
+                    registryValue = Registry.GetValue(
                         @"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\chrome.exe",
                         null, null);
-                    if (ff != null)
+                    if (registryValue != null)
                     {
-                        browserPath = (string)ff;
+                        browserPath = (string)registryValue;
                     }
                 }
 

@@ -35,26 +35,26 @@ namespace Talteto.Core.Browsers.Firefox
             try
             {
                 string browserPath = null;
-                var ff = Registry.GetValue(
+                var registryValue = Registry.GetValue(
                     @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe",
                     null, null);
-                if (ff != null)
+                if (registryValue != null)
                 {
                     // A non-string registry value throws here. The catch turns that into an empty
                     // result.
-                    browserPath = (string)ff;
+                    browserPath = (string)registryValue;
                 }
 
                 // Falls back to the per-user key when the machine value is missing or points at a
                 // file that no longer exists.
                 if (string.IsNullOrEmpty(browserPath) || !File.Exists(browserPath))
                 {
-                    ff = Registry.GetValue(
+                    registryValue = Registry.GetValue(
                         @"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe",
                         null, null);
-                    if (ff != null)
+                    if (registryValue != null)
                     {
-                        browserPath = (string)ff;
+                        browserPath = (string)registryValue;
                     }
                 }
 
