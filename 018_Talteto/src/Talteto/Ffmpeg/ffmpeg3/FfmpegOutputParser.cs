@@ -215,16 +215,16 @@ namespace Talteto.Ffmpeg.ffmpeg3
                 int minutes = Convert.ToInt32(match.Groups["minutes"].Value);
                 int seconds = Convert.ToInt32(match.Groups["seconds"].Value);
                 int miliseconds = Convert.ToInt32(match.Groups["miliseconds"].Value);
-                int rest = 0;
+                int days = 0;
 
-				// Hours above 23 are split into days, for example 25 h becomes rest = 1 day and
+				// Hours above 23 are split into days, for example 25 h becomes days = 1 day and
 				// hours = 1.
 				if (hours > 23)
 				{
-					rest = Math.DivRem(hours, 24, out hours);
+					days = Math.DivRem(hours, 24, out hours);
 				}
 
-				_duration = new TimeSpan(rest, hours, minutes, seconds, miliseconds);
+				_duration = new TimeSpan(days, hours, minutes, seconds, miliseconds);
                 return _duration;
             }
 
@@ -238,7 +238,7 @@ namespace Talteto.Ffmpeg.ffmpeg3
         /// <param name="line"></param>
         private FfmpegProgressInfo CalculateProgress(string line)
         {
-            FfmpegProgressInfo processed = null;
+            FfmpegProgressInfo progressInfo = null;
 
             Match match = _progressRegex.Match(line);
 
@@ -248,38 +248,38 @@ namespace Talteto.Ffmpeg.ffmpeg3
                 int minutes = Convert.ToInt32(match.Groups["minutes"].Value);
                 int seconds = Convert.ToInt32(match.Groups["seconds"].Value);
                 int miliseconds = Convert.ToInt32(match.Groups["miliseconds"].Value);
-	            int rest = 0;
+	            int days = 0;
 
-                processed = new FfmpegProgressInfo();
+                progressInfo = new FfmpegProgressInfo();
 
 				if (hours > 23)
 				{
-					rest = Math.DivRem(hours, 24, out hours);
+					days = Math.DivRem(hours, 24, out hours);
 				}
 
-				processed.Position = new TimeSpan(rest, hours, minutes, seconds, miliseconds);
+				progressInfo.Position = new TimeSpan(days, hours, minutes, seconds, miliseconds);
                 // The duration comes from the last Duration line seen, or zero if none was seen.
-                processed.Duration = _duration;
+                progressInfo.Duration = _duration;
             }
-            return processed;
+            return progressInfo;
         }
 
         private FfmpegProgressInfo FinalizeProgress(string line)
         {
-            FfmpegProgressInfo processed = null;
+            FfmpegProgressInfo progressInfo = null;
 
             Match match = _finishRegex.Match(line);
 
             if (match.Success)
             {
-                processed = new FfmpegProgressInfo();
+                progressInfo = new FfmpegProgressInfo();
 
                 // On finish, Position is set equal to Duration, truncated to whole milliseconds,
                 // so consumers see the run as complete.
-                processed.Position = new TimeSpan(_duration.Days, _duration.Hours, _duration.Minutes, _duration.Seconds , _duration.Milliseconds);
-                processed.Duration = _duration;
+                progressInfo.Position = new TimeSpan(_duration.Days, _duration.Hours, _duration.Minutes, _duration.Seconds , _duration.Milliseconds);
+                progressInfo.Duration = _duration;
             }
-            return processed;
+            return progressInfo;
         }
     }
 }
