@@ -119,19 +119,19 @@ namespace Talteto.Streaming.ExtensionInstaller
         /// Package files are looked up in the directory given by
         /// ApplicationHelper.GetApplicationPath.
         /// </summary>
-        private static void Install(string v)
+        private static void Install(string target)
         {
-            if (v != "chrome" && v != "firefox" && v != "all")
+            if (target != "chrome" && target != "firefox" && target != "all")
                 return;
 
             // For "all", Chrome runs first. Each installer catches its own exceptions, so a Chrome
             // failure does not stop the Firefox step.
-            if (v == "all" || v == "chrome")
+            if (target == "all" || target == "chrome")
             {
                 ExtensionInstaller.ChromeInstaller.InstallChromeExtension(Path.Combine(ApplicationHelper.GetApplicationPath(), CHROME_FILENAME), CHROME_EXT_VERSION);
             }
 
-            if (v == "all" || v == "firefox")
+            if (target == "all" || target == "firefox")
             {
                 ExtensionInstaller.FirefoxInstaller.InstallFirefoxExtension(Path.Combine(ApplicationHelper.GetApplicationPath(), FIREFOX_FILENAME), FIREFOX_EXT_VERSION);
                 return;
@@ -141,17 +141,17 @@ namespace Talteto.Streaming.ExtensionInstaller
         /// <summary>
         /// Same target rules as Install.
         /// </summary>
-        private static void UnInstall(string v)
+        private static void UnInstall(string target)
         {
-            if (v != "chrome" && v != "firefox" && v != "all")
+            if (target != "chrome" && target != "firefox" && target != "all")
                 return;
 
-            if (v == "all" || v == "chrome")
+            if (target == "all" || target == "chrome")
             {
                 ExtensionInstaller.ChromeInstaller.UninstallChromeExtension();
             }
 
-            if (v == "all" || v == "firefox")
+            if (target == "all" || target == "firefox")
             {
                 ExtensionInstaller.FirefoxInstaller.UninstallFirefoxExtension();
                 return;
