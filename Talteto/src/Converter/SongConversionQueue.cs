@@ -149,8 +149,7 @@ namespace Talteto.Converter
             Guid id = Guid.NewGuid();
             // A missing playlist becomes an empty name rather than null.
             string name = playlist is null ? string.Empty : playlist.Name;
-            var item = new SongConversionQueueItem(id, song, songConverter, NamingScheme, BaseFolder, CacheFolder, name);
-            _songConversionItems.Add(item);
+            _songConversionItems.Add(new SongConversionQueueItem(id, song, songConverter, NamingScheme, BaseFolder, CacheFolder, name));
             return id;
         }
 
