@@ -142,9 +142,7 @@ namespace Mp3Lib
                             albumart.Save(m,System.Drawing.Imaging.ImageFormat.Jpeg);
                             byte[] data = m.ToArray();
 
-                            Picture pic = new Picture(new ByteVector(data, data.Length));
-
-                            _aacFile.Tag.Pictures = new IPicture[] { pic };
+                            _aacFile.Tag.Pictures = new IPicture[] { new Picture(new ByteVector(data, data.Length)) };
                         }
                     }
                     catch (AccessViolationException)
