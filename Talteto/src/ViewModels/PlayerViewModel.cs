@@ -204,7 +204,8 @@ namespace Talteto.ViewModels
         {
             InvokePropertyChanged(nameof(IsWebsiteVersion));
 
-            (Application.Current as App).ShowTipFeatureLimitationScreen();
+            var mainWindow = Application.Current as App;
+            mainWindow.ShowTipFeatureLimitationScreen();
         }
 
         private void ShowDisconnectView(object obj) 

@@ -18,7 +18,7 @@ namespace Talteto.ViewModels
         /// </summary>
         public TaltetoSettingsViewModelBase(AppInformation appInfo, ISettings settings, IAbLog logger,
             Language language, string userEmail) : base(appInfo, settings,
-            logger, language, userEmail, null)
+            logger, language, userEmail, (SettingsExportImportConfiguration)null)
         {
 
         }
